@@ -83,7 +83,7 @@ public class GameoverView : MonoBehaviour {
 
     public void OnReplay_Clicked()
     {
-        if (CongratPopup.Instance.currentPlayMode == PlayMode.OFFLINE_4x4)
+        if (CongratPopup.Instance.currentPlayMode == ePlayMode.OFFLINE_10x10)
         {
             MainMenu.Instance.OnChooseOffline();
         }

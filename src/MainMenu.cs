@@ -33,6 +33,7 @@ public class MainMenu : MonoBehaviour {
             AvatarManager.Instance.UpdateAvatar();
         }
         FBHelper.LoadProfileSuccessCallback = OnLoadFBProfileSuccess;
+        FBHelper.LoginSuccessCallback = OnLoginFBSuccess;
 
         NotificationManager.Instance.canPushNotifyIOS += Instance_canPushNotifyIOS;
     }

@@ -1,0 +1,22 @@
+/*
+ * Runs coroutines for code that is not a MonoBehaviour (FBHelper) on one object of its own,
+ * created on first use and kept across scene loads.
+ */
+using System.Collections;
+using UnityEngine;
+
+public class Coroutiner : MonoBehaviour
+{
+    private static Coroutiner _instance = null;
+
+    public static new Coroutine StartCoroutine(IEnumerator routine)
+    {
+        if (_instance == null)
+        {
+            GameObject gambj = new GameObject("Coroutiner");
+            _instance = gambj.AddComponent<Coroutiner>();
+            DontDestroyOnLoad(gambj);
+        }
+        return ((MonoBehaviour)_instance).StartCoroutine(routine);
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the ironSource ads SDK's IronSourceError: code and description of a failed load or show.
+public class IronSourceError
+{
+    private readonly int m_code;
+    private readonly string m_description;
+
+    public IronSourceError(int errorCode, string errorDescription)
+    {
+        m_code = errorCode;
+        m_description = errorDescription;
+    }
+
+    public int getCode() { return m_code; }
+    public string getDescription() { return m_description; }
+
+    public override string ToString() { return m_code + " : " + m_description; }
+}
