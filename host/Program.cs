@@ -166,6 +166,11 @@ public class HostSession
                 sb.AppendLine("  " + screen.Key + ": " + texts);
             }
         }
+        if (showing.Any(s => s.Key == "LeaderboardList") && LeaderboardManager.Instance.LeaderboardData.Count > 0)
+        {
+            sb.AppendLine("  leaderboard: " + string.Join(" | ", LeaderboardManager.Instance.LeaderboardData.Select((e, i) =>
+                (i + 1) + ". " + (string.IsNullOrEmpty(e.fbProfieData.Name) ? e.fbProfieData.ID : e.fbProfieData.Name) + " " + e.Score + (e == LeaderboardManager.Instance.MyLeaderboardEntry ? " (me)" : ""))));
+        }
         var grid = GridMap.Instance;
         if (!showing.Any(s => s.Key == "Menu" || s.Key == "GameOver") && grid.blockOnMap != null)
         {

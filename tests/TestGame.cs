@@ -96,4 +96,33 @@ public static class TestGame
         }
         return host.Screen();
     }
+
+    /// <summary>A saved classic game in GridMap's own format: rows of colour digits ('.' empty) and the tray's pool names.</summary>
+    public static string SavedMap(int score, string[] tray, params string[] rows) =>
+        Newtonsoft.Json.JsonConvert.SerializeObject(new { score, map = string.Concat(rows).Replace('.', '0'), firstThreeTile = tray });
+
+    /// <summary>Runs the action with an environment setting of the stand-ins, then puts the old value back.</summary>
+    public static void WithEnv(string name, string value, Action action)
+    {
+        string old = Environment.GetEnvironmentVariable(name);
+        Environment.SetEnvironmentVariable(name, value);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(name, old);
+        }
+    }
+
+    /// <summary>Runs frames until done (for work the stand-ins do on other threads, like file and web loads), at most 5 s.</summary>
+    public static void RunUntil(this HostSession host, Func<bool> done)
+    {
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 5;)
+        {
+            host.Run(HostSession.FrameTime);
+            System.Threading.Thread.Sleep(5);
+        }
+    }
 }

@@ -209,6 +209,7 @@ public class RelayServer
         if (room == null) return;
         room.Players.Remove(client);
         client.Room = null;
+        Program.Log("relay: player " + client.Id + " left " + room.Name);
         if (room.Players.Count == 0)
         {
             m_rooms.Remove(room);

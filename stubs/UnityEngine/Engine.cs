@@ -55,15 +55,6 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Steps frames of dt until the given seconds of unscaled time have passed.</summary>
-        public static void Run(float seconds, float dt = 1f / 30f)
-        {
-            for (float t = 0; t < seconds - 1e-4f; t += dt)
-            {
-                Step(dt);
-            }
-        }
-
         static void RunPendingStarts()
         {
             for (int i = 0; i < PendingStart.Count; i++)

@@ -107,8 +107,6 @@ namespace UnityEngine.Networking
 
         public bool isNetworkError { get; private set; }
 
-        public bool isHttpError => error != null && !isNetworkError;
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation();

@@ -72,8 +72,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent != null)
