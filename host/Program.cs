@@ -60,7 +60,15 @@ public class HostSession
                 {
                     return Say("no button " + arg + " on the screen");
                 }
-                button.onClick.Invoke();
+                try
+                {
+                    button.onClick.Invoke();
+                }
+                catch (Exception e)
+                {
+                    // As Unity's event system does: the handler's exception is logged and the game goes on.
+                    Debug.LogException(e);
+                }
                 break;
             case "type":
                 var field = Find<InputField>(arg);

@@ -288,8 +288,7 @@ public class MainMenu : MonoBehaviour {
     public void OnOKDisconnected(){
         Time.timeScale = 1f;
 
-        if(GridMap.Instance.lastPlayMode != ePlayMode.NONE
-            && !GridMap.Instance.isEndGame){
+        if(GridMap.Instance.lastPlayMode != ePlayMode.NONE){
 
             if (GridMap.Instance.lastPlayMode == ePlayMode.AI_KILL){
                 DataManager.instance.AddLoseAIKiller ();

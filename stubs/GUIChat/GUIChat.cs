@@ -1,6 +1,5 @@
-// Stand-in for the chat client component GUIChat: no chat server;
-// Connect() records the user as connected under UserName (ConnectedUserName, IsConnected) and logs it
-// as "[GUIChat] ...".
+// Stand-in for the chat client component GUIChat: no chat server; Connect() records the user as
+// connected under UserName (ConnectedUserName) and logs it as "[GUIChat] ...". Without a name it is refused.
 using UnityEngine;
 
 public class GUIChat : MonoBehaviour
@@ -11,9 +10,6 @@ public class GUIChat : MonoBehaviour
     /// <summary>The name the chat is connected under, null while not connected.</summary>
     public string ConnectedUserName { get; private set; }
 
-    public bool IsConnected { get { return ConnectedUserName != null; } }
-
-    /// <summary>Connects under UserName; an empty name is refused and leaves the component not connected.</summary>
     public void Connect()
     {
         if (string.IsNullOrEmpty(UserName))
@@ -21,13 +17,6 @@ public class GUIChat : MonoBehaviour
             Debug.Log("[GUIChat] connect refused: no user name");
             return;
         }
-        if (ConnectedUserName == UserName)
-        {
-            Debug.Log("[GUIChat] already connected as " + UserName);
-            return;
-        }
-        if (ConnectedUserName != null)
-            Debug.Log("[GUIChat] disconnected " + ConnectedUserName);
         ConnectedUserName = UserName;
         Debug.Log("[GUIChat] connected as " + UserName);
     }

@@ -1,6 +1,5 @@
 // Stand-in for the ironSource ads SDK's IronSourceBannerPosition: where the banner sits on screen.
 public enum IronSourceBannerPosition
 {
-    TOP = 1,
-    BOTTOM = 2
+    BOTTOM
 }

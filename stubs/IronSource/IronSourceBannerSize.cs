@@ -4,16 +4,16 @@ public class IronSourceBannerSize
     /// <summary>The standard 320x50 phone banner.</summary>
     public static readonly IronSourceBannerSize BANNER = new IronSourceBannerSize("BANNER", 320, 50);
 
-    public string Description { get; private set; }
-    public int Width { get; private set; }
-    public int Height { get; private set; }
+    private readonly string m_description;
+    private readonly int m_width;
+    private readonly int m_height;
 
     private IronSourceBannerSize(string description, int width, int height)
     {
-        Description = description;
-        Width = width;
-        Height = height;
+        m_description = description;
+        m_width = width;
+        m_height = height;
     }
 
-    public override string ToString() { return Description + " " + Width + "x" + Height; }
+    public override string ToString() { return m_description + " " + m_width + "x" + m_height; }
 }

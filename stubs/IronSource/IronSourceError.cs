@@ -1,4 +1,4 @@
-// Stand-in for the ironSource ads SDK's IronSourceError: code and description of a failed load or show.
+// Stand-in for the ironSource ads SDK's IronSourceError: code and description of a failed show.
 public class IronSourceError
 {
     private readonly int m_code;
@@ -9,9 +9,6 @@ public class IronSourceError
         m_code = errorCode;
         m_description = errorDescription;
     }
-
-    public int getCode() { return m_code; }
-    public string getDescription() { return m_description; }
 
     public override string ToString() { return m_code + " : " + m_description; }
 }

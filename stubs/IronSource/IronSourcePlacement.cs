@@ -1,9 +1,6 @@
 // Stand-in for the ironSource ads SDK's IronSourcePlacement: the placement and reward a rewarded video grants.
 public class IronSourcePlacement
 {
-    public const string DefaultRewardedVideoName = "DefaultRewardedVideo";
-    public const string DefaultRewardName = "Reward";
-
     private readonly string m_placementName;
     private readonly string m_rewardName;
     private readonly int m_rewardAmount;
@@ -14,10 +11,6 @@ public class IronSourcePlacement
         m_rewardName = rewardName;
         m_rewardAmount = rewardAmount;
     }
-
-    public string getPlacementName() { return m_placementName; }
-    public string getRewardName() { return m_rewardName; }
-    public int getRewardAmount() { return m_rewardAmount; }
 
     public override string ToString()
     {
