@@ -3,7 +3,6 @@
 // stubs/Server/RelayServer.cs). Reading runs on a background thread; every state change and every
 // callback is handed to the main thread with Engine.Post, so it happens during the player loop.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -22,7 +21,6 @@ public enum ClientState
     Joining,
     Joined,
     Leaving,
-    Disconnecting,
     Disconnected
 }
 
@@ -34,157 +32,102 @@ public enum DisconnectCause
 
 public static class PhotonNetwork
 {
-    public delegate void EventCallback(byte eventCode, object content, int senderId);
-
-    /// <summary>Called for each event another player raised in the room.</summary>
-    public static EventCallback OnEventCall;
-
     class Connection
     {
-        public TcpClient Tcp;
+        public TcpClient Tcp = new TcpClient { NoDelay = true };
         public StreamWriter Writer;
     }
 
-    const int CONNECT_TIMEOUT_MS = 3000;
     static Connection s_connection;
-    static string s_playerName = "";
 
     public static ClientState connectionStateDetailed { get; private set; } = ClientState.PeerCreated;
-    public static PhotonPlayer player { get; private set; } = new PhotonPlayer(true, -1, "");
+    public static PhotonPlayer player { get; } = new PhotonPlayer(true, -1, "");
     public static Room room { get; private set; }
 
     public static string playerName
     {
-        get { return s_playerName; }
-        set
-        {
-            s_playerName = value ?? "";
-            player.name = s_playerName;
-            if (connected) Send(new JObject { ["op"] = "name", ["name"] = s_playerName });
-        }
+        get { return player.name; }
+        set { player.name = value; }
     }
 
-    public static bool connected
-    {
-        get { return s_connection != null && connectionStateDetailed != ClientState.ConnectingToMasterserver; }
-    }
-
-    public static bool connectedAndReady
-    {
-        get { return connectionStateDetailed == ClientState.ConnectedToMaster || connectionStateDetailed == ClientState.Joined; }
-    }
-
+    public static bool connected { get { return s_connection != null; } }
     public static bool inRoom { get { return room != null; } }
     public static bool isMasterClient { get { return room != null && room.masterClientId == player.ID; } }
-    public static PhotonPlayer[] playerList { get { return room == null ? new PhotonPlayer[0] : room.players.ToArray(); } }
-    public static PhotonPlayer[] otherPlayers { get { return playerList.Where(p => !p.isLocal).ToArray(); } }
+    public static PhotonPlayer[] otherPlayers { get { return room.players.Where(p => !p.isLocal).ToArray(); } }
 
-    /// <summary>Connects to the server in PHOTON_SERVER. The result comes as OnConnectedToMaster or
-    /// OnFailedToConnectToPhoton (no setting, or nothing listening there).</summary>
-    public static bool ConnectUsingSettings(string gameVersion)
+    /// <summary>Connects to the server in PHOTON_SERVER: the state becomes ConnectedToMaster, or
+    /// OnFailedToConnectToPhoton comes (no setting, or nothing listening there).</summary>
+    public static void ConnectUsingSettings(string gameVersion)
     {
-        if (s_connection != null) return false;
-
-        var connection = new Connection { Tcp = new TcpClient { NoDelay = true } };
+        var connection = new Connection();
         s_connection = connection;
         connectionStateDetailed = ClientState.ConnectingToMasterserver;
         string address = Environment.GetEnvironmentVariable("PHOTON_SERVER");
         new Thread(() => Run(connection, address)) { IsBackground = true }.Start();
-        return true;
     }
 
     public static void Disconnect()
     {
-        Connection connection = s_connection;
-        if (connection == null) return;
-        Closed(null);
+        if (s_connection != null) Closed(null);
     }
 
-    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
+    public static void JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
     {
-        if (connectionStateDetailed != ClientState.ConnectedToMaster) return false;
         connectionStateDetailed = ClientState.Joining;
-        return Send(new JObject { ["op"] = "joinRandom", ["expected"] = ToJson(expectedCustomRoomProperties ?? new Hashtable()) });
+        Send(new JObject { ["op"] = "joinRandom", ["name"] = player.name, ["expected"] = JToken.FromObject(expectedCustomRoomProperties) });
     }
 
-    public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+    /// <summary>The server names the room (the game passes no name).</summary>
+    public static void CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
-        if (connectionStateDetailed != ClientState.ConnectedToMaster) return false;
-        roomOptions = roomOptions ?? new RoomOptions();
         connectionStateDetailed = ClientState.Joining;
-        return Send(new JObject
+        Send(new JObject
         {
             ["op"] = "create",
-            ["room"] = roomName,
-            ["max"] = (int)roomOptions.MaxPlayers,
-            ["props"] = ToJson(roomOptions.CustomRoomProperties ?? new Hashtable()),
+            ["name"] = player.name,
+            ["max"] = roomOptions.MaxPlayers,
+            ["props"] = JToken.FromObject(roomOptions.CustomRoomProperties),
         });
     }
 
-    public static bool LeaveRoom()
+    public static void LeaveRoom()
     {
-        if (room == null || connectionStateDetailed != ClientState.Joined) return false;
+        if (connectionStateDetailed != ClientState.Joined) return;
         connectionStateDetailed = ClientState.Leaving;
-        return Send(new JObject { ["op"] = "leave" });
+        Send(new JObject { ["op"] = "leave" });
     }
 
     /// <summary>Sends an event to the other players in the room (not back to this one).</summary>
-    public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable)
+    internal static void RaiseEvent(byte eventCode, object eventContent)
     {
-        if (room == null) return false;
-        return Send(new JObject { ["op"] = "event", ["code"] = (int)eventCode, ["data"] = ToJson(eventContent) });
+        Send(new JObject { ["op"] = "event", ["code"] = eventCode, ["data"] = JToken.FromObject(eventContent) });
     }
 
-    internal static void SetRoomProperties(Hashtable properties)
+    // Main thread. A write fails only once the connection is lost, which the reading thread reports.
+    internal static void Send(JObject message)
     {
-        if (room != null) Send(new JObject { ["op"] = "setProps", ["props"] = ToJson(properties) });
-    }
-
-    static bool Send(JObject message)
-    {
-        Connection connection = s_connection;
-        if (connection == null || connection.Writer == null) return false;
-        try
-        {
-            lock (connection)
-            {
-                connection.Writer.Write(message.ToString(Formatting.None) + "\n");
-                connection.Writer.Flush();
-            }
-            return true;
-        }
-        catch (Exception)
-        {
-            return false;
-        }
+        if (s_connection == null) return;
+        try { s_connection.Writer.WriteLine(message.ToString(Formatting.None)); }
+        catch (IOException) { }
     }
 
     // Background thread: connect, then read lines until the connection closes.
     static void Run(Connection connection, string address)
     {
-        string host = null;
-        int port = 0;
-        int colon = address == null ? -1 : address.LastIndexOf(':');
-        if (colon > 0) host = address.Substring(0, colon);
-        if (host == null || !int.TryParse(address.Substring(colon + 1), out port))
-        {
-            Engine.Post(() => ConnectFailed(connection, "no PHOTON_SERVER setting (host:port)"));
-            return;
-        }
         try
         {
-            if (!connection.Tcp.ConnectAsync(host, port).Wait(CONNECT_TIMEOUT_MS)) throw new TimeoutException();
-            NetworkStream stream = connection.Tcp.GetStream();
-            lock (connection) connection.Writer = new StreamWriter(stream, new UTF8Encoding(false));
+            int colon = address.LastIndexOf(':');
+            connection.Tcp.Connect(address.Substring(0, colon), int.Parse(address.Substring(colon + 1)));
+            connection.Writer = new StreamWriter(connection.Tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
         }
         catch (Exception e)
         {
-            Engine.Post(() => ConnectFailed(connection, (e.InnerException ?? e).Message));
+            string reason = address == null ? "no PHOTON_SERVER setting (host:port)" : e.Message;
+            Engine.Post(() => ConnectFailed(connection, reason));
             return;
         }
-        Send(connection, new JObject { ["op"] = "connect", ["name"] = s_playerName });
 
-        string error = null;
+        string error;
         try
         {
             var reader = new StreamReader(connection.Tcp.GetStream(), new UTF8Encoding(false));
@@ -203,16 +146,10 @@ public static class PhotonNetwork
         Engine.Post(() => { if (s_connection == connection) Closed(error); });
     }
 
-    static void Send(Connection connection, JObject message)
-    {
-        if (s_connection == connection) Send(message);
-    }
-
     static void ConnectFailed(Connection connection, string reason)
     {
         if (s_connection != connection) return;
         s_connection = null;
-        connection.Tcp.Close();
         connectionStateDetailed = ClientState.Disconnected;
         Debug.Log("Photon: connecting failed: " + reason);
         Callback(b => b.OnFailedToConnectToPhoton(DisconnectCause.ExceptionOnConnect));
@@ -231,7 +168,6 @@ public static class PhotonNetwork
         {
             if (wasInRoom) Callback(b => b.OnLeftRoom());
             if (error != null) Callback(b => b.OnConnectionFail(DisconnectCause.Exception));
-            Callback(b => b.OnDisconnectedFromPhoton());
         });
     }
 
@@ -243,36 +179,23 @@ public static class PhotonNetwork
             case "connected":
                 player.ID = (int)message["id"];
                 connectionStateDetailed = ClientState.ConnectedToMaster;
-                Callback(b => b.OnConnectedToPhoton());
-                Callback(b => b.OnConnectedToMaster());
                 break;
             case "joined":
+                room = new Room { masterClientId = (int)message["master"], customProperties = (Hashtable)FromJson(message["props"]) };
+                foreach (JToken p in message["players"])
                 {
-                    var joined = new Room((string)message["room"], (int?)message["max"] ?? 2);
-                    joined.masterClientId = (int)message["master"];
-                    foreach (var pair in (Hashtable)FromJson(message["props"])) joined.customProperties[pair.Key] = pair.Value;
-                    foreach (JToken p in (JArray)message["players"])
-                    {
-                        int id = (int)p["id"];
-                        joined.players.Add(id == player.ID ? player : new PhotonPlayer(false, id, (string)p["name"]));
-                    }
-                    room = joined;
-                    connectionStateDetailed = ClientState.Joined;
-                    if ((bool)message["created"]) Callback(b => b.OnCreatedRoom());
-                    Callback(b => b.OnJoinedRoom());
-                    break;
+                    int id = (int)p["id"];
+                    room.players.Add(id == player.ID ? player : new PhotonPlayer(false, id, (string)p["name"]));
                 }
+                connectionStateDetailed = ClientState.Joined;
+                Callback(b => b.OnJoinedRoom());
+                break;
             case "joinRandomFailed":
                 connectionStateDetailed = ClientState.ConnectedToMaster;
-                Callback(b => b.OnPhotonRandomJoinFailed(new object[] { (short)32760, (string)message["msg"] }));
-                break;
-            case "createFailed":
-                connectionStateDetailed = ClientState.ConnectedToMaster;
-                Callback(b => b.OnPhotonCreateRoomFailed(new object[] { (short)32766, (string)message["msg"] }));
+                Callback(b => b.OnPhotonRandomJoinFailed(new object[] { (short)32760, "No match found" }));
                 break;
             case "playerJoined":
                 {
-                    if (room == null) break;
                     var other = new PhotonPlayer(false, (int)message["player"]["id"], (string)message["player"]["name"]);
                     room.players.Add(other);
                     Callback(b => b.OnPhotonPlayerConnected(other));
@@ -280,39 +203,29 @@ public static class PhotonNetwork
                 }
             case "playerLeft":
                 {
-                    if (room == null) break;
                     PhotonPlayer other = room.GetPlayer((int)message["id"]);
-                    int master = (int)message["master"];
-                    bool switched = master != room.masterClientId;
                     room.players.Remove(other);
-                    room.masterClientId = master;
-                    if (other != null) Callback(b => b.OnPhotonPlayerDisconnected(other));
-                    if (switched) Callback(b => b.OnMasterClientSwitched(room.GetPlayer(master)));
+                    room.masterClientId = (int)message["master"];
+                    Callback(b => b.OnPhotonPlayerDisconnected(other));
                     break;
                 }
             case "props":
                 {
-                    if (room == null) break;
                     var changed = (Hashtable)FromJson(message["props"]);
-                    foreach (var pair in changed)
-                    {
-                        if (pair.Value == null) room.customProperties.Remove(pair.Key);
-                        else room.customProperties[pair.Key] = pair.Value;
-                    }
+                    foreach (var pair in changed) room.customProperties[pair.Key] = pair.Value;
                     Callback(b => b.OnPhotonCustomRoomPropertiesChanged(changed));
                     break;
                 }
             case "event":
-                if (room != null && OnEventCall != null)
+                foreach (PunTurnManager manager in UnityEngine.Object.FindObjectsOfType<PunTurnManager>())
                 {
-                    OnEventCall((byte)(int)message["code"], FromJson(message["data"]), (int)message["sender"]);
+                    manager.OnEvent((byte)message["code"], FromJson(message["data"]), (int)message["sender"]);
                 }
                 break;
             case "left":
                 room = null;
                 connectionStateDetailed = ClientState.ConnectedToMaster;
                 Callback(b => b.OnLeftRoom());
-                Callback(b => b.OnConnectedToMaster());
                 break;
         }
     }
@@ -322,33 +235,17 @@ public static class PhotonNetwork
     {
         foreach (Photon.PunBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<Photon.PunBehaviour>())
         {
-            if (!behaviour.enabled) continue;
-            try { call(behaviour); }
-            catch (Exception e) { Debug.LogException(e); }
+            call(behaviour);
         }
     }
 
-    static JToken ToJson(object value)
-    {
-        return value == null ? JValue.CreateNull() : JToken.FromObject(value);
-    }
-
+    // Room properties and moves hold ints, strings and tables of them.
     static object FromJson(JToken token)
     {
-        switch (token == null ? JTokenType.Null : token.Type)
-        {
-            case JTokenType.Integer:
-                long number = (long)token;
-                return number >= int.MinValue && number <= int.MaxValue ? (object)(int)number : number;
-            case JTokenType.Float: return (float)token;
-            case JTokenType.String: return (string)token;
-            case JTokenType.Boolean: return (bool)token;
-            case JTokenType.Array: return token.Select(FromJson).ToArray();
-            case JTokenType.Object:
-                var table = new Hashtable();
-                foreach (var pair in (JObject)token) table[pair.Key] = FromJson(pair.Value);
-                return table;
-            default: return null;
-        }
+        if (token.Type == JTokenType.Integer) return (int)token;
+        if (token.Type != JTokenType.Object) return (string)token;
+        var table = new Hashtable();
+        foreach (var pair in (JObject)token) table[pair.Key] = FromJson(pair.Value);
+        return table;
     }
 }

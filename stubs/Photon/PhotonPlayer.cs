@@ -2,13 +2,13 @@
 // about the players and the room the client is in.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
+using Newtonsoft.Json.Linq;
 
 public class PhotonPlayer
 {
     public int ID { get; internal set; }
     public string name { get; internal set; }
     public bool isLocal { get; private set; }
-    public bool isMasterClient { get { return PhotonNetwork.room != null && PhotonNetwork.room.masterClientId == ID; } }
 
     public PhotonPlayer(bool isLocal, int id, string name)
     {
@@ -16,35 +16,22 @@ public class PhotonPlayer
         ID = id;
         this.name = name;
     }
-
-    public override string ToString()
-    {
-        return "#" + ID + " '" + name + "'";
-    }
 }
 
 public class Room
 {
-    public string name { get; internal set; }
-    public int maxPlayers { get; internal set; }
-    public int masterClientId { get; internal set; }
-    public Hashtable customProperties { get; private set; }
+    internal int masterClientId;
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
 
-    internal Room(string name, int maxPlayers)
-    {
-        this.name = name;
-        this.maxPlayers = maxPlayers;
-        customProperties = new Hashtable();
-    }
+    public Hashtable customProperties { get; internal set; }
 
     public int playerCount { get { return players.Count; } }
 
-    /// <summary>Sends the properties to the server, which merges them (null removes a key) and
-    /// tells every player in the room, this one too (OnPhotonCustomRoomPropertiesChanged).</summary>
+    /// <summary>Sends the properties to the server, which merges them and tells every player in the
+    /// room, this one too (OnPhotonCustomRoomPropertiesChanged).</summary>
     public void SetCustomProperties(Hashtable propertiesToSet)
     {
-        PhotonNetwork.SetRoomProperties(propertiesToSet);
+        PhotonNetwork.Send(new JObject { ["op"] = "setProps", ["props"] = JToken.FromObject(propertiesToSet) });
     }
 
     internal PhotonPlayer GetPlayer(int id)

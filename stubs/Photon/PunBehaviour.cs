@@ -6,19 +6,13 @@ namespace Photon
 {
     public class PunBehaviour : UnityEngine.MonoBehaviour
     {
-        public virtual void OnConnectedToPhoton() { }
-        public virtual void OnConnectedToMaster() { }
         public virtual void OnFailedToConnectToPhoton(DisconnectCause cause) { }
         public virtual void OnConnectionFail(DisconnectCause cause) { }
-        public virtual void OnDisconnectedFromPhoton() { }
-        public virtual void OnCreatedRoom() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnLeftRoom() { }
         public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
-        public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
         public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
         public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
-        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
         public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) { }
     }
 }

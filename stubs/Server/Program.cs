@@ -6,6 +6,7 @@
  */
 using System;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 public static class Program
@@ -19,6 +20,20 @@ public static class Program
         new LeaderboardServer(IPAddress.Loopback, leaderboardPort).Start();
         Console.WriteLine("relay on 127.0.0.1:" + relayPort + ", leaderboard on 127.0.0.1:" + leaderboardPort);
         Thread.Sleep(Timeout.Infinite);
+    }
+
+    /// <summary>Accepts connections on a background thread and serves each on a thread of its own.</summary>
+    public static void Listen(TcpListener listener, Action<TcpClient> serve)
+    {
+        listener.Start();
+        new Thread(() =>
+        {
+            while (true)
+            {
+                TcpClient tcp = listener.AcceptTcpClient();
+                new Thread(() => serve(tcp)) { IsBackground = true }.Start();
+            }
+        }) { IsBackground = true }.Start();
     }
 
     static int Port(string[] args, string option, string env, int fallback)

@@ -1,21 +1,20 @@
 /*
  * Stand-in for the hosted game server behind PUN (Photon's master and game servers), reduced to
  * what the game uses: rooms of two players, room custom properties, and relaying events from one
- * player to the others in the room.
+ * player to the other in the room.
  *
  * Protocol: one JSON object per line over TCP, field "op" names the message.
  *   client -> server                                  server -> client
- *   {"op":"connect","name":N}                         {"op":"connected","id":I}
- *   {"op":"name","name":N}                            (none; later joins show the new name)
- *   {"op":"joinRandom","expected":{..}}               "joined", or {"op":"joinRandomFailed","msg":M}
- *   {"op":"create","room":R|null,"props":{..},"max":2} "joined", or {"op":"createFailed","msg":M}
+ *   (on connecting)                                   {"op":"connected","id":I}
+ *   {"op":"joinRandom","name":N,"expected":{..}}      "joined", or {"op":"joinRandomFailed"}
+ *   {"op":"create","name":N,"max":2,"props":{..}}     "joined"
  *   {"op":"setProps","props":{..}}                    {"op":"props","props":{..}} to everyone in the room
  *   {"op":"event","code":C,"data":D}                  {"op":"event","code":C,"data":D,"sender":I} to the others
  *   {"op":"leave"}                                    {"op":"left"}; the others get {"op":"playerLeft","id":I,"master":M}
- * "joined" is {"op":"joined","room":R,"created":B,"max":N,"master":I,"props":{..},"players":[{"id":I,"name":N},..]};
+ * "joined" is {"op":"joined","master":I,"props":{..},"players":[{"id":I,"name":N},..]};
  * the players already there get {"op":"playerJoined","player":{"id":I,"name":N}}.
  * A random join takes the first room that is open (never full so far) and whose properties hold every
- * expected key with an equal value. A property set to null is removed. Closing the connection leaves.
+ * expected key with an equal value. Closing the connection leaves.
  */
 using System;
 using System.Collections.Generic;
@@ -24,7 +23,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -33,17 +31,15 @@ public class RelayServer
     class Client
     {
         public int Id;
-        public string Name = "";
+        public string Name;
         public Room Room;
         public StreamWriter Writer;
 
+        // Under the server's lock; a player whose connection is gone misses the message.
         public void Send(JObject message)
         {
-            lock (this)
-            {
-                try { Writer.Write(message.ToString(Formatting.None) + "\n"); Writer.Flush(); }
-                catch (Exception) { }
-            }
+            try { Writer.WriteLine(message.ToString(Formatting.None)); }
+            catch (Exception) { }
         }
 
         public JObject Info()
@@ -55,10 +51,10 @@ public class RelayServer
     class Room
     {
         public string Name;
-        public int MaxPlayers = 2;
+        public int MaxPlayers;
         public bool Open = true;
         public int MasterId;
-        public JObject Props = new JObject();
+        public JObject Props;
         public List<Client> Players = new List<Client>();
     }
 
@@ -74,42 +70,33 @@ public class RelayServer
 
     public void Start()
     {
-        m_listener.Start();
-        new Thread(() =>
-        {
-            while (true)
-            {
-                TcpClient tcp = m_listener.AcceptTcpClient();
-                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
-            }
-        }) { IsBackground = true }.Start();
+        Program.Listen(m_listener, Serve);
     }
 
     void Serve(TcpClient tcp)
     {
         tcp.NoDelay = true;
-        var client = new Client();
-        lock (m_lock) client.Id = m_nextId++;
+        var client = new Client { Writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true } };
+        lock (m_lock)
+        {
+            client.Id = m_nextId++;
+            client.Send(new JObject { ["op"] = "connected", ["id"] = client.Id });
+        }
+        Program.Log("relay: player " + client.Id + " connected");
         try
         {
             using (tcp)
-            using (var stream = tcp.GetStream())
-            using (var reader = new StreamReader(stream, new UTF8Encoding(false)))
             {
-                client.Writer = new StreamWriter(stream, new UTF8Encoding(false));
+                var reader = new StreamReader(tcp.GetStream(), new UTF8Encoding(false));
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    if (line.Trim().Length == 0) continue;
-                    JObject message;
-                    try { message = JObject.Parse(line); }
-                    catch (JsonException) { client.Send(new JObject { ["op"] = "error", ["msg"] = "bad json" }); continue; }
+                    JObject message = JObject.Parse(line);
                     lock (m_lock) Handle(client, message);
                 }
             }
         }
         catch (IOException) { }
-        catch (ObjectDisposedException) { }
         lock (m_lock) Leave(client);
         Program.Log("relay: player " + client.Id + " disconnected");
     }
@@ -118,44 +105,29 @@ public class RelayServer
     {
         switch ((string)message["op"])
         {
-            case "connect":
-                client.Name = (string)message["name"] ?? "";
-                client.Send(new JObject { ["op"] = "connected", ["id"] = client.Id });
-                Program.Log("relay: player " + client.Id + " connected as '" + client.Name + "'");
-                break;
-            case "name":
-                client.Name = (string)message["name"] ?? "";
-                break;
             case "joinRandom":
                 {
-                    if (client.Room != null) { client.Send(Fail("joinRandomFailed", "already in a room")); break; }
-                    JObject expected = message["expected"] as JObject ?? new JObject();
-                    Room room = m_rooms.FirstOrDefault(r => r.Open && r.Players.Count < r.MaxPlayers && Matches(r.Props, expected));
-                    if (room == null) { client.Send(Fail("joinRandomFailed", "no match found")); break; }
-                    Join(client, room, false);
+                    client.Name = (string)message["name"];
+                    var expected = (JObject)message["expected"];
+                    Room room = m_rooms.FirstOrDefault(r => r.Open && expected.Properties().All(p => JToken.DeepEquals(r.Props[p.Name], p.Value)));
+                    if (room == null) client.Send(new JObject { ["op"] = "joinRandomFailed" });
+                    else Join(client, room);
                     break;
                 }
             case "create":
                 {
-                    string name = (string)message["room"];
-                    if (client.Room != null || (name != null && m_rooms.Any(r => r.Name == name)))
-                    {
-                        client.Send(Fail("createFailed", "room exists or already in a room"));
-                        break;
-                    }
-                    var room = new Room { Name = name ?? "room" + m_nextRoom++ };
-                    int max = (int?)message["max"] ?? 2;
-                    room.MaxPlayers = max > 0 ? max : 2;
-                    Merge(room.Props, message["props"] as JObject);
+                    client.Name = (string)message["name"];
+                    var room = new Room { Name = "room" + m_nextRoom++, MaxPlayers = (int)message["max"], MasterId = client.Id, Props = (JObject)message["props"] };
                     m_rooms.Add(room);
-                    Join(client, room, true);
+                    Join(client, room);
                     break;
                 }
+            // A player who just asked to leave may still send these until "left" reaches it.
             case "setProps":
                 {
-                    JObject props = message["props"] as JObject;
-                    if (client.Room == null || props == null) break;
-                    Merge(client.Room.Props, props);
+                    if (client.Room == null) break;
+                    var props = (JObject)message["props"];
+                    foreach (var pair in props) client.Room.Props[pair.Key] = pair.Value.DeepClone();
                     foreach (Client player in client.Room.Players)
                     {
                         player.Send(new JObject { ["op"] = "props", ["props"] = props });
@@ -173,13 +145,10 @@ public class RelayServer
                 Leave(client);
                 client.Send(new JObject { ["op"] = "left" });
                 break;
-            default:
-                client.Send(new JObject { ["op"] = "error", ["msg"] = "unknown op" });
-                break;
         }
     }
 
-    void Join(Client client, Room room, bool created)
+    void Join(Client client, Room room)
     {
         foreach (Client player in room.Players)
         {
@@ -187,20 +156,16 @@ public class RelayServer
         }
         room.Players.Add(client);
         client.Room = room;
-        if (created) room.MasterId = client.Id;
         if (room.Players.Count >= room.MaxPlayers) room.Open = false;
 
         client.Send(new JObject
         {
             ["op"] = "joined",
-            ["room"] = room.Name,
-            ["created"] = created,
-            ["max"] = room.MaxPlayers,
             ["master"] = room.MasterId,
             ["props"] = room.Props,
             ["players"] = new JArray(room.Players.Select(p => p.Info())),
         });
-        Program.Log("relay: player " + client.Id + " joined " + room.Name + " (" + room.Players.Count + "/" + room.MaxPlayers + ")");
+        Program.Log("relay: player " + client.Id + " '" + client.Name + "' joined " + room.Name + " (" + room.Players.Count + "/" + room.MaxPlayers + ")");
     }
 
     void Leave(Client client)
@@ -220,29 +185,5 @@ public class RelayServer
         {
             player.Send(new JObject { ["op"] = "playerLeft", ["id"] = client.Id, ["master"] = room.MasterId });
         }
-    }
-
-    static bool Matches(JObject props, JObject expected)
-    {
-        foreach (var pair in expected)
-        {
-            if (!JToken.DeepEquals(props[pair.Key], pair.Value)) return false;
-        }
-        return true;
-    }
-
-    static void Merge(JObject target, JObject changes)
-    {
-        if (changes == null) return;
-        foreach (var pair in changes)
-        {
-            if (pair.Value == null || pair.Value.Type == JTokenType.Null) target.Remove(pair.Key);
-            else target[pair.Key] = pair.Value.DeepClone();
-        }
-    }
-
-    static JObject Fail(string op, string msg)
-    {
-        return new JObject { ["op"] = op, ["msg"] = msg };
     }
 }
