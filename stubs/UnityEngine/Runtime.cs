@@ -106,8 +106,6 @@ namespace UnityEngine
             }
         }
 
-        public static void LogWarning(object message) => Log("Warning: " + message);
-
         public static void LogError(object message) => Log("Error: " + message);
 
         public static void LogException(Exception exception) =>
