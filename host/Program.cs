@@ -150,8 +150,7 @@ public class HostSession
     }
 
     T Find<T>(string name) where T : Component =>
-        Scene.Root.GetComponentsInChildren<T>().Concat(UnityEngine.Object.FindObjectsOfType<T>())
-            .FirstOrDefault(c => c.name == name && IsShowing(c.gameObject));
+        UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name && IsShowing(c.gameObject));
 
     /// <summary>Active, and not slid off the screen.</summary>
     static bool IsShowing(GameObject go)

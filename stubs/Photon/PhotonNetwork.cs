@@ -63,6 +63,11 @@ public static class PhotonNetwork
         s_connection = connection;
         connectionStateDetailed = ClientState.ConnectingToMasterserver;
         string address = Environment.GetEnvironmentVariable("PHOTON_SERVER");
+        if (address == null)
+        {
+            Engine.Post(() => ConnectFailed(connection, "no PHOTON_SERVER setting (host:port)"));
+            return;
+        }
         new Thread(() => Run(connection, address)) { IsBackground = true }.Start();
     }
 
@@ -122,8 +127,7 @@ public static class PhotonNetwork
         }
         catch (Exception e)
         {
-            string reason = address == null ? "no PHOTON_SERVER setting (host:port)" : e.Message;
-            Engine.Post(() => ConnectFailed(connection, reason));
+            Engine.Post(() => ConnectFailed(connection, e.Message));
             return;
         }
 

@@ -48,7 +48,6 @@ namespace UnityEngine
                     mb.Invoke("Update");
                 }
             }
-            RunPendingStarts();
             ResumeCoroutines(false);
             LeanTween.Update(Time.deltaTime);
             ResumeCoroutines(true);
@@ -156,7 +155,5 @@ namespace UnityEngine
                 Debug.LogException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
             }
         }
-
-        internal static IEnumerable<GameObject> Alive => Objects.Where(o => !o.destroyed);
     }
 }
