@@ -100,22 +100,17 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            foreach (var mb in Behaviours.ToArray())
-            {
-                if (mb.isActiveAndEnabled)
-                {
-                    mb.Invoke("OnApplicationQuit");
-                }
-            }
+            Send("OnApplicationQuit");
         }
 
-        static void Send(string message, bool value)
+        /// <summary>Sends a message to every active, enabled behaviour.</summary>
+        static void Send(string message, params object[] args)
         {
             foreach (var mb in Behaviours.ToArray())
             {
                 if (mb.isActiveAndEnabled)
                 {
-                    mb.Invoke(message, value);
+                    mb.Invoke(message, args);
                 }
             }
         }
