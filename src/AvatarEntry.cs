@@ -15,7 +15,6 @@ public class AvatarEntry : MonoBehaviour
 
     public bool Select
     {
-        get { return m_highlight.activeSelf; }
         set { m_highlight.SetActive(value); }
     }
 

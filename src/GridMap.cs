@@ -1646,7 +1646,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                     isEndGame = true;
                     StartCoroutine(OnGameOverAI(true));
                 }
-                if (CalculateValueMap.Instance.countGetScoreAI <= 0 ||
+                else if (CalculateValueMap.Instance.countGetScoreAI <= 0 ||
                     (CheckGameOverPlayer() && CheckGameOverAI() && CalculateValueMap.Instance.countGetScorePlayer >= CalculateValueMap.Instance.countGetScoreAI))
                 {
                     DataManager.instance.AddLoseAIGetScore();
@@ -1657,14 +1657,14 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                 }
 
                 // reset lai luot neu player ko co nuoc di va danh dau la da qua luot de ve map AI
-                if (CheckGameOverPlayer() && turnBase % 2 != NetworkPhoton.playerTurnWhenStartMatch)
+                if (!isEndGame && CheckGameOverPlayer() && turnBase % 2 != NetworkPhoton.playerTurnWhenStartMatch)
                 {
                     NetworkPhoton.remainingTimeInTurn = NetworkPhoton.Instance.timeTurnDuration;
                     DrawMapWhenBeginTurn("", turnBase);
                 }
 
                 // doi luot
-                if (CheckGameOverAI() && turnBase % 2 == NetworkPhoton.playerTurnWhenStartMatch)
+                if (!isEndGame && CheckGameOverAI() && turnBase % 2 == NetworkPhoton.playerTurnWhenStartMatch)
                 {
                     CalculateValueMap.Instance.MakeTurn(Vector2.zero, turnBase);
                 }

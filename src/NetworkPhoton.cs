@@ -141,6 +141,7 @@ public class NetworkPhoton : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
         MainMenu.Instance.OnPlay_Clicked();
         GridMap.Instance.InActiveTileAndReturnPos(false);
+        GridMap.Instance.UpdateScoreOnline(scoreHost, scoreGuest); // the targets the menu has just reset
         remainingTimeInTurn = timeTurnDuration;
 
         string avatarProp = PhotonNetwork.isMasterClient ? MASTER_AVATAR_PROP : CLIENT_AVATAR_PROP;
@@ -324,7 +325,6 @@ public class NetworkPhoton : Photon.PunBehaviour, IPunTurnManagerCallbacks
         RoomOptions options = new RoomOptions();
         options.MaxPlayers = 2;
         options.CustomRoomProperties = new Hashtable { { MODE_PROP, (int)GridMap.Instance.lastPlayMode } };
-        options.CustomRoomPropertiesForLobby = new string[] { MODE_PROP };
         PhotonNetwork.CreateRoom(null, options, TypedLobby.Default);
     }
 

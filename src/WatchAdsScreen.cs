@@ -1,7 +1,8 @@
 /*
  * The "watch a video to play" screen. Show keeps the caller's callback; watching runs a rewarded
  * video and hands its result to the callback (the screen closes on success and stays for another
- * try otherwise); closing hands nothing.
+ * try otherwise); closing hands nothing and brings the menu back when it has slid off (a replay
+ * from the game-over screen).
  */
 using System;
 using UnityEngine;
@@ -50,5 +51,9 @@ public class WatchAdsScreen : MonoBehaviour
     public void OnClose_Clicked()
     {
         gameObject.SetActive(false);
+        if (MainMenu.Instance.GetComponent<RectTransform>().anchoredPosition.x != 0f)
+        {
+            MainMenu.Instance.Show();
+        }
     }
 }

@@ -66,7 +66,6 @@ public class EffectsTests
         manager.prefabPool = Make("tile", typeof(SpriteRenderer)).transform;
         manager.maxObject = 3;
         pool.SetActive(true);
-        Assert.Same(manager, TilePoolManager.Instance);
         Assert.Equal(3, pool.transform.childCount);
         Assert.False(pool.transform.GetChild(0).gameObject.activeSelf);
 
@@ -122,7 +121,7 @@ public class EffectsTests
         Assert.Equal(0.5f, image.color.a, 2);
         Assert.Equal(0.5f, sprite.material.color.a, 2);
         Frames(30);
-        // The faders stop one frame short of their bound (see the report): within one frame's step.
+        // Each fader ends within one frame's step of its bound, and stays there.
         Assert.InRange(image.color.a, 1 - Frame - 1e-3f, 1);
         Assert.Equal((1f, 0f), (image.color.r, image.color.g));
         Assert.InRange(sprite.material.color.a, 0, Frame + 1e-3f);

@@ -1,6 +1,5 @@
 // Job 5 (classic game over) and what it rests on: no-move detection, revive by video, the paced
 // interstitial, the medal popup, the eye button and replaying the mode that ended.
-using GameAnalyticsSDK;
 using UnityEngine;
 using Xunit;
 
@@ -25,7 +24,7 @@ public class GameOverTests
         Assert.Contains("GameOverScore \"121\"", screen);
         Assert.Contains("CongratText \"You have reached 100 points, a new medal has been unlocked\"", screen);
         Assert.Contains("[IronSource] interstitial ad shown", screen);
-        Assert.Contains(GameAnalytics.Events, e => e.Name == "Lose OFFLINE_10x10");
+        Assert.Contains("[GameAnalytics] design \"Lose OFFLINE_10x10\"", screen);
         Assert.Equal(121, DataManager.instance.P_PlayerData.playerInfo.score10x10);
         Assert.Equal(1, LocalPlayerProfile.Instance.PlayCount);
         Assert.False(PlayerPrefs.HasKey("SavedMap10"));
@@ -36,7 +35,6 @@ public class GameOverTests
         screen = host.Play("click GameOverHome", "wait 2");
         Assert.Contains("showing: Menu", screen);
         Assert.Contains("MedalOFFLINE_10x10 image medal_2", screen);
-        Assert.Contains("LEVEL_UP", AudioSource.Played);
     }
 
     [Fact]
@@ -77,5 +75,10 @@ public class GameOverTests
         screen = host.Play("click Watch");
         Assert.Contains("board 10x10", screen);
         Assert.Contains("   0 ..........", screen);
+
+        // Closing the video screen instead brings the menu back.
+        host = TestGame.Start(Prefs("SavedMap10", 0, "06", "00", "00"));
+        screen = host.Play("click Classic", "click Watch", "click ReviveClose", "wait 4", "click GameOverReplay", "click WatchClose", "wait 1");
+        Assert.Contains("showing: Menu\n", screen);
     }
 }

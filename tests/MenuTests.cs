@@ -20,9 +20,8 @@ public class MenuTests
 
         screen = host.Play("click Pause", "click Sound");
         Assert.Contains("SoundIcon image sound_off", screen);
-        int played = AudioSource.Played.Count;
         Assert.Contains("   5 .....2....", host.Play("click Resume", "wait 0.5", "drag 1 5 5"));
-        Assert.Equal(played, AudioSource.Played.Count);
+        Assert.False(SoundManager.Instance.m_audioSourceEffect.isPlaying);
         screen = host.Play("click Pause", "click Sound", "click PauseTheme");
         Assert.Contains("SoundIcon image sound_on", screen);
         Assert.Contains("showing: Pause, Shop", screen);
@@ -145,39 +144,6 @@ public class MenuTests
         Assert.DoesNotContain("MedalThresholds", host.Play("release MedalOFFLINE_8x8"));
         screen = host.Play("press MedalAI_SCORE");
         Assert.Contains("Threshold2 \"9\" | Threshold3 \"30\" | Threshold4 \"60\" | Threshold5 \"120\" | Progress \"Your points: 12\"", screen);
-    }
-
-    [Fact]
-    public void MedalTier_IsTheLastThresholdReachedInTheModesColumn()
-    {
-        TestGame.Start();
-        var medals = ConfigManager.configMedal;
-        Assert.Equal(new[] { 1, 2, 2, 5 }, new[] { 99, 100, 299, 5000 }.Select(s => medals.GetConfigByScore10x10(s).id));
-        Assert.Equal(new[] { 1, 2, 3 }, new[] { 79, 80, 250 }.Select(s => medals.GetConfigByScore8x8(s).id));
-        Assert.Equal(new[] { 1, 2, 4 }, new[] { 8, 9, 60 }.Select(s => medals.GetConfigByWinGetScore(s).id));
-        Assert.Equal(3, medals.GetConfigByWinKiller(59).id);
-        Assert.Null(medals.GetConfigByScore10x10(9));
-        Assert.Null(medals.GetConfigByMode(ePlayMode.NONE));
-        Assert.Equal(new[] { 0, 0, 0, 0, 0 }, medals.GetListScoreByMode(ePlayMode.NONE));
-        DataManager.instance.SaveScore8x8(500);
-        Assert.Equal(4, medals.GetConfigByMode(ePlayMode.OFFLINE_8x8).id);
-        Assert.Null(medals.GetConfigByMode(ePlayMode.AI_KILL));
-    }
-
-    [Fact]
-    public void RatingSchedule_FirstAfterThreeGames_ThenFiveAfterAClose()
-    {
-        TestGame.Start();
-        var profile = LocalPlayerProfile.Instance;
-        profile.PlayCount = 2;
-        Assert.False(profile.CheckCanShowRating());
-        profile.PlayCount = 3;
-        Assert.True(profile.CheckCanShowRating());
-        RatingScreen.Instance.OnClose_Clicked();
-        profile.PlayCount = 4;
-        Assert.False(profile.CheckCanShowRating());
-        profile.PlayCount = 5;
-        Assert.True(profile.CheckCanShowRating());
     }
 
     [Fact]

@@ -103,8 +103,13 @@ public class OnlineTests
         {
             using var bob = new HostProcess(("PHOTON_SERVER", "127.0.0.1:" + port), ("PLAYERPREFS_FILE", bobPrefs), ("RANDOM_SEED", "2"));
             var ann = TestGame.Start(TestGame.NewPrefs("DoneTutorial", 1, "FirstPlay", 1, "AvatarLocal", "avatar_3"), 1);
+            // The points a last match left on the screen go back to 0 when this one starts.
+            foreach (var name in new[] { "scorePlayerTextGetScore", "scoreAITextGetScore" })
+            {
+                ((TMPro.TextMeshProUGUI)typeof(GridMap).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(GridMap.Instance)).text = "7";
+            }
             ann.Play("type NameInput Ann", "click Score", "click Watch");
-            Assert.True(Net.Pump(ann, () => PhotonNetwork.inRoom, 5), "Ann has no room");
+            Assert.True(Net.Pump(ann, () => PhotonNetwork.room != null, 5), "Ann has no room");
             bob.Do("type NameInput Bob", "click Score", "click Watch");
 
             // Ann made the room: she is the master; Bob's tray comes, then Ann begins turn 1, Bob's.
@@ -112,6 +117,7 @@ public class OnlineTests
             Net.Pump(ann, () => false, 1);
             string screen = ann.Screen();
             Assert.Contains("OpponentName \"Bob\"", screen);
+            Assert.Contains("PlayerPoints \"0\" | OpponentPoints \"0\"", screen);
             Assert.Contains("OpponentAvatar picture avatar_5", screen);
             string bobScreen = bob.Do("wait 1");
             Assert.Contains("OpponentName \"Ann\"", bobScreen);

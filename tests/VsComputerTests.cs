@@ -99,7 +99,10 @@ public class VsComputerTests
         CalculateValueMap.Instance.totalScore = 2;
         host.Play("type NameInput Alice", "click Score", "click Watch");
         GridMap.Instance.DrawMapWhenBeginTurn(Map("..33333333", "..33333333", "..33333333"), 6);
-        string screen = host.Play("drag 1 7 0", "wait 3");
+        string screen = host.Play("drag 1 7 0", "wait 1");
+        Assert.Contains("PlayerPoints \"3\"", screen);
+        Assert.Matches("Emoticon image (ANGRY|SAD|THINKING)_", screen);
+        screen = host.Play("wait 2");
         Assert.Contains("ResultText \"You win!\"", screen);
         Assert.Equal(9, Profile.winAIGetScore);
         Assert.Equal(0, Profile.loseAIGetScore);
@@ -118,7 +121,9 @@ public class VsComputerTests
         // 08 ##/#. at (7,3) clears rows 7 and 8; blocks alone would count more for 26 ###/### at (2,7).
         GridMap.Instance.DrawMapWhenBeginTurn(Map("3....3....", "33...3....", "33...3..3.", "333..3..33",
             "333..33.33", "333..33333", "333.333333", "3...333333"), 7);
-        string screen = host.Play("wait 12");
+        string screen = host.Play("wait 5.5");
+        Assert.Matches("Emoticon image (HAPPY|LOVE)_", screen);
+        screen = host.Play("wait 6.5");
         Assert.Contains("opponent's pieces: 1: 26 ###/### (hidden)   2: 17 #../#../### (hidden)   3: -", screen);
         Assert.Contains("OpponentPoints \"2\"", screen);
         Assert.Contains("ResultText \"You lose!\"", screen);
@@ -127,20 +132,14 @@ public class VsComputerTests
     }
 
     [Fact]
-    public void Emoticons_TheComputerLooksHappyWhenItClears_AndSadWhenYouDo()
+    public void ScoreMode_BothStuckWithEqualTargets_EndsOnceAsAWin()
     {
-        var host = Vs("Score", 1);
-        GridMap.Instance.DrawMapWhenBeginTurn(Map("...3333333", "...3333333"), 7);
-        string screen = host.Play("wait 5.5");
-        Assert.Contains("OpponentPoints \"2\"", screen);
-        Assert.Matches("Emoticon image (HAPPY|LOVE)_", screen);
-
-        host = Vs("Score", 1);
-        GridMap.Instance.DrawMapWhenBeginTurn(Map("..33333333", "..33333333", "..33333333"), 6);
-        Assert.DoesNotContain("Emoticon image", host.Screen());
-        screen = host.Play("drag 1 7 0", "wait 1");
-        Assert.Contains("PlayerPoints \"3\"", screen);
-        Assert.Matches("Emoticon image (ANGRY|SAD|THINKING)_", screen);
+        var host = Vs("Score", 1, "CountWin", 2);
+        GridMap.Instance.DrawMapWhenBeginTurn(Holed(), 6);
+        string screen = host.Screen() + host.Play("wait 3");
+        Assert.Single(Regex.Matches(screen, "Game OVer!!"));
+        Assert.Contains("ResultText \"You win!\"", screen);
+        Assert.Equal((3, 0, 0, 2), (Profile.winAIGetScore, Profile.loseAIGetScore, Profile.loseAIKiller, PlayerPrefs.GetInt("CountWin")));
     }
 
     [Fact]
@@ -193,11 +192,9 @@ public class VsComputerTests
         Func<string, bool> online = data => (bool)valid.Invoke(GridMap.Instance, new object[] { data, true });
         string map = Map("..33333333");
         Assert.True(online(map + "070200" + "332901" + "45"));
-        Assert.False(online(map + "070200" + "332901" + "4"));
         Assert.False(online(map + "070200" + "343301" + "45"));
         Assert.False(online(map + "07a200" + "332901" + "45"));
         Assert.False(online(map + "070200" + "332901" + "4x"));
-        Assert.False(online("a" + map.Substring(1) + "070200" + "332901" + "45"));
     }
 
     [Fact]

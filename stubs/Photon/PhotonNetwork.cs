@@ -51,7 +51,6 @@ public static class PhotonNetwork
     }
 
     public static bool connected { get { return s_connection != null; } }
-    public static bool inRoom { get { return room != null; } }
     public static bool isMasterClient { get { return room != null && room.masterClientId == player.ID; } }
     public static PhotonPlayer[] otherPlayers { get { return room.players.Where(p => !p.isLocal).ToArray(); } }
 

@@ -44,7 +44,6 @@ public class RoomOptions
 {
     public byte MaxPlayers;
     public Hashtable CustomRoomProperties;
-    public string[] CustomRoomPropertiesForLobby;
 }
 
 public class TypedLobby

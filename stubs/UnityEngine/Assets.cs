@@ -77,8 +77,6 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, s_settings);
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);
-
         /// <summary>What Unity serializes: public or [SerializeField] instance fields, not [NonSerialized] ones.</summary>
         sealed class FieldResolver : DefaultContractResolver
         {
@@ -149,8 +147,6 @@ namespace UnityEngine
         {
             m_bytes = bytes;
         }
-
-        public byte[] bytes => m_bytes;
 
         public string text => System.Text.Encoding.UTF8.GetString(m_bytes);
     }

@@ -30,7 +30,6 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             Frame++;
-            Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += dt;
@@ -135,7 +134,6 @@ namespace UnityEngine
             Time.Reset();
             Input.EndFrame();
             Log.Clear();
-            AudioSource.Played.Clear();
             Frame = 0;
         }
 

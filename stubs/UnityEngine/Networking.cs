@@ -57,11 +57,7 @@ namespace UnityEngine
 
         public override bool keepWaiting => !m_done;
 
-        public bool isDone => m_done;
-
         public string error { get; private set; }
-
-        public byte[] bytes => m_bytes;
 
         public Texture2D texture
         {
@@ -82,8 +78,6 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandler
     {
         internal byte[] m_data;
-
-        public byte[] data => m_data;
 
         public string text => m_data == null ? string.Empty : System.Text.Encoding.UTF8.GetString(m_data);
     }

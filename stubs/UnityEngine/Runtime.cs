@@ -8,7 +8,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float realtimeSinceStartup { get; internal set; }
@@ -16,7 +15,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = realtimeSinceStartup = 0;
+            deltaTime = time = realtimeSinceStartup = 0;
             timeScale = 1;
         }
     }
@@ -52,7 +51,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Return,
         Escape,
         KeypadEnter,
@@ -115,7 +113,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork,
     }
 
@@ -169,7 +166,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material;
 
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
@@ -185,22 +181,14 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
-        public bool Play()
-        {
-            isPlaying = true;
-            return true;
-        }
+        public bool Play() => true;
     }
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
+        public void Play() { }
 
-        public void Play() => isPlaying = true;
-
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
     }
 
     public sealed class AudioClip : Object
@@ -218,16 +206,12 @@ namespace UnityEngine
         public bool mute;
         [NonSerialized] float m_playingUntil = -1;
 
-        /// <summary>The clips played, in order (what the speaker would have sounded).</summary>
-        public static readonly List<string> Played = new List<string>();
-
         public bool isPlaying => Time.realtimeSinceStartup < m_playingUntil;
 
         public void PlayOneShot(AudioClip clip)
         {
             if (!mute && clip != null)
             {
-                Played.Add(clip.name);
                 m_playingUntil = Math.Max(m_playingUntil, Time.realtimeSinceStartup + clip.length);
             }
         }

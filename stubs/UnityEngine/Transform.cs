@@ -11,7 +11,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
         Vector3 m_localPosition;
         Vector3 m_localScale = Vector3.one;
-        Vector3 m_euler;
 
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
 
@@ -25,12 +24,7 @@ namespace UnityEngine
             set { m_localPosition = m_parent == null ? value : Vector3.Divide(value - m_parent.position, m_parent.lossyScale); }
         }
 
-        public Vector3 eulerAngles => m_euler;
-
-        public void Rotate(float x, float y, float z)
-        {
-            m_euler += new Vector3(x, y, z);
-        }
+        public void Rotate(float x, float y, float z) { }
 
         public Transform parent
         {
