@@ -44,7 +44,7 @@ public class Block : MonoBehaviour
         // object.
         gameObject.SetActive(true);
         StopCoroutine("WaitForDestroy");
-        StartCoroutine(WaitForDestroy(delay));
+        StartCoroutine("WaitForDestroy", delay);
     }
 
     IEnumerator WaitForDestroy(float delay)

@@ -156,7 +156,7 @@ public class CalculateValueMap : MonoBehaviour
 
             for (int i = 0; i < firstThreeTileAI.Count; i++)
             {
-                Vector3 tileData = Vector3.zero;
+                Vector3 tileData = new Vector3(0, 0, -1);
 
                 if (GridMap.Instance.lastPlayMode == ePlayMode.AI_KILL)
                 {
@@ -681,8 +681,8 @@ public class CalculateValueMap : MonoBehaviour
     /// <param name="tile"></param>
     public Vector3 PlaceTileOnMapAIKiller(Transform tile, List<GameObject> firstThreeTilePlayer)
     {
-        Vector3 posPlaced = Vector3.zero;
-        int mostPointTile = 0;
+        Vector3 posPlaced = new Vector3(0, 0, -1);
+        int mostPointTile = -1;
 
         // Loop all cell on valueMap
         for (int i = 0; i < GridMap.BoardSize; i++)
@@ -730,9 +730,6 @@ public class CalculateValueMap : MonoBehaviour
                             posPlaced.y = j;
                             posPlaced.z = 10000;
 
-                            // Xóa lại tile hiện tại trên map
-                            VirtualTileOnMap(tile.transform, prevGridPos, -1, false);
-
                             for (int k = 0; k < GridMap.BoardSize; k++)
                             {
                                 if (countCol[k] == GridMap.BoardSize)
@@ -752,6 +749,9 @@ public class CalculateValueMap : MonoBehaviour
                                     }
                                 }
                             }
+
+                            // Xóa lại tile hiện tại trên map
+                            VirtualTileOnMap(tile.transform, prevGridPos, -1, false);
 
                             return posPlaced;
                         }

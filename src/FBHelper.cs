@@ -170,6 +170,11 @@ public class FBHelper
         if(www.error != null)
         {
             Debug.LogError(www.error);
+            www.Dispose();
+            if(callback != null)
+            {
+                callback(null);
+            }
             yield break;
         }
         if(id != string.Empty)
@@ -181,6 +186,7 @@ public class FBHelper
         {
             callback(www.texture);
         }
+        www.Dispose();
     }
 
 

@@ -300,7 +300,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                 if (lastPlayMode == ePlayMode.AI_SCORE)
                 {
                     StopCoroutine("DelayShowEmotion");
-                    StartCoroutine(DelayShowEmotion(destroyRow));
+                    StartCoroutine("DelayShowEmotion", destroyRow);
                 }
             }
 
@@ -668,9 +668,9 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                 shadowBlockPool[i].SetActive(true);
                 shadowBlockPool[i].transform.position = GetWorldPositionFromGridPosition((int)gridCellPos.x, (int)gridCellPos.y);
                 shadowBlockPool[i].transform.localScale = new Vector3(SCALE_FACTOR, SCALE_FACTOR, 1);
-
-                CheckColorVisibility(tile);
             }
+
+            CheckColorVisibility(tile);
         }
         else
         {
@@ -889,6 +889,10 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             if (lastPlayMode == ePlayMode.AI_KILL)
                 indexTile = UnityEngine.Random.Range(2, 8);
             tileObj = PoolManager.Instance.lstPool[indexTile].SpawnPoolObject();
+        }
+        else
+        {
+            tileObj = PoolManager.Instance.lstPool[1].SpawnPoolObject();
         }
 
         if (!CheckCanCreateTile(tileObj) && isCheckCanCreateTile)
@@ -2275,8 +2279,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                 DataManager.instance.AddWinAIGetScore();
                 StartCoroutine(OnGameOverOnline(true));
             }
-
-            if (scoreTop <= 0 || (CheckGameOverPlayer() && CheckGameOverAI() && scoreBot >= scoreTop))
+            else if (scoreTop <= 0 || (CheckGameOverPlayer() && CheckGameOverAI() && scoreBot >= scoreTop))
             {
                 Debug.Log("Game OVer!!");
                 DataManager.instance.AddLoseAIGetScore();
@@ -2539,10 +2542,11 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             LocalPlayerProfile.Instance.DoneTutorial = true;
             m_tutorialStep = -1;
-            DataManager.instance.SaveScore10x10(highScore);
+            DataManager.instance.SaveScore8x8(highScore);
             StartCoroutine(WaitingGenerateFirstTiles(0));
             m_buttonPause.gameObject.SetActive(true);
 
+            m_stringToSave = SAVED_MAP_8;
             m_savedMap = new SavedMap();
             SaveMap();
         }

@@ -41,7 +41,7 @@ public class LeaderboardManager : MonoBehaviour
         "100000000000010",
         "100000000000011",
         "100000000000012",
-        "100000000000002",
+        "100000000000013",
         "100000000000014",
         "100000000000015",
         "100000000000016",
@@ -66,7 +66,7 @@ public class LeaderboardManager : MonoBehaviour
         "100000000000035",
         "100000000000036",
         "100000000000037",
-        "100000000000006",
+        "100000000000038",
         "100000000000039",
         "100000000000040",
         "100000000000041",
@@ -229,7 +229,7 @@ public class LeaderboardManager : MonoBehaviour
         {
             yield return uwr.SendWebRequest();
 
-            if (uwr.isNetworkError)
+            if (uwr.isNetworkError || uwr.isHttpError)
             {
                 Debug.Log("Error While Sending: " + uwr.error);
             }
@@ -258,6 +258,7 @@ public class LeaderboardManager : MonoBehaviour
             }
         }
 
+        List<string> fbIDs = new List<string>(LEADERBOARD_DEFAULT_FBID);
         List<int> randomPool = new List<int>();
 
         for (int i = 1; i <= numEntry; i++)
@@ -266,9 +267,9 @@ public class LeaderboardManager : MonoBehaviour
         for (int i = 0; i < numEntry; i++)
         {
 
-            int randomFBID = UnityEngine.Random.Range(0, LEADERBOARD_DEFAULT_FBID.Count);
-            string randomID = LEADERBOARD_DEFAULT_FBID[randomFBID];
-            LEADERBOARD_DEFAULT_FBID.RemoveAt(randomFBID);
+            int randomFBID = UnityEngine.Random.Range(0, fbIDs.Count);
+            string randomID = fbIDs[randomFBID];
+            fbIDs.RemoveAt(randomFBID);
 
             long score = MyLeaderboardEntry.Score;
             if (!haveAnyMyBelow)
@@ -434,7 +435,7 @@ public class LeaderboardManager : MonoBehaviour
 
         bool isForceRefresh = false;
 
-        if (MyLeaderboardEntry.Score >= LeaderboardData.First().Score)
+        if (LeaderboardData.Count == 0 || MyLeaderboardEntry.Score >= LeaderboardData.First().Score)
         {
             isForceRefresh = true;
         }

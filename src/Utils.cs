@@ -81,6 +81,14 @@ public class Utils : MonoBehaviour
             yield return null;
             elapsedTime += Time.deltaTime;
         }
+        if (isUIorSprite)
+        {
+            objectToFade.GetComponent<UnityEngine.UI.Image>().color = toColor;
+        }
+        else
+        {
+            objectToFade.GetComponent<Renderer>().material.color = toColor;
+        }
     }
 
     //FadeOut
@@ -96,6 +104,7 @@ public class Utils : MonoBehaviour
             yield return null;
             elapsedTime += Time.deltaTime;
         }
+        objectToFade.GetComponent<Renderer>().material.color = toColor;
     }
 
     public static IEnumerator FadeAlpha(object obj, float beginAlpha, float endAlpha, float seconds, float startAferSeconds = 0)

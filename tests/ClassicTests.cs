@@ -85,6 +85,18 @@ public class ClassicTests
     }
 
     [Fact]
+    public void ANearlyFullBoard_StillGetsANewTray()
+    {
+        // The 2x2 fills rows 0 and 1 and columns 0 and 1: before they clear, eight cells are free.
+        string prefs = TestGame.NewPrefs("DoneTutorial", 1, "FirstPlay", 1, "SavedMap10", TestGame.SavedMap(0, new[] { "06", "00", "00" },
+            Enumerable.Range(0, 10).Select(r => string.Concat(Enumerable.Range(0, 10).Select(c => (r < 2 ? c < 2 : c == r) ? '.' : '3'))).ToArray()));
+        string screen = TestGame.Start(prefs).Play("click Classic", "click Watch", "drag 1 0 0", "wait 1.5");
+        Assert.Contains("   0 ..........", screen);
+        Assert.Matches(@"tray: 1: \d\d \S+   2: \d\d \S+   3: \d\d \S+", screen);
+        Assert.DoesNotContain("Exception", string.Join("\n", Engine.Log));
+    }
+
+    [Fact]
     public void Classic8x8_StartsWithoutAVideo_AndKeepsItsOwnHighScoreAndSave()
     {
         string prefs = TestGame.NewPrefs("DoneTutorial", 1, "FirstPlay", 1, "HISCORE", 500);

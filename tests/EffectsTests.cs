@@ -121,10 +121,10 @@ public class EffectsTests
         Assert.Equal(0.5f, image.color.a, 2);
         Assert.Equal(0.5f, sprite.material.color.a, 2);
         Frames(30);
-        // Each fader ends within one frame's step of its bound, and stays there.
+        // The fade-in ends within one frame's step of its bound, the fade-out on it; each stays there.
         Assert.InRange(image.color.a, 1 - Frame - 1e-3f, 1);
         Assert.Equal((1f, 0f), (image.color.r, image.color.g));
-        Assert.InRange(sprite.material.color.a, 0, Frame + 1e-3f);
+        Assert.Equal(0, sprite.material.color.a);
         Assert.Equal(0.8f, fadeAlpha.color.a, 3);
         float[] before = { image.color.a, sprite.material.color.a, fadeAlpha.color.a };
         Frames(5);

@@ -56,12 +56,17 @@ public class LeaderboardTests
     }
 
     [Fact]
-    public void WithoutTheServer_TheRequestErrorIsLogged_AndMyEntryShows()
+    public void WithoutTheServer_TheRequestErrorIsLogged_MyEntryShows_AndSubmittingStillSends()
     {
         using var host = new HostProcess(("http_proxy", "http://127.0.0.1:" + Net.FreePort()), ("PLAYERPREFS_FILE", TestGame.NewPrefs("DoneTutorial", 1, "FirstPlay", 1)));
         Assert.Contains("LeaderboardList: Avatar picture", host.Do("click LeaderboardOpen"));
         Assert.True(Net.Until(() => host.Output.Contains("Error While Sending: Connection refused"), 10));
         Assert.DoesNotContain("Received", host.Do("show"));
+
+        // Submitting while no list has come sends the score all the same.
+        host.Do("click LoginFB", "wait 1", "click LeaderboardSubmit");
+        Assert.True(Net.Until(() => host.Output.Contains("request=update"), 10));
+        Assert.DoesNotContain("Exception", host.Output);
     }
 
     [Fact]
@@ -81,6 +86,12 @@ public class LeaderboardTests
         board.RefreshLeaderboard(false, "1~^150~^0~^");
         Assert.Matches(@"leaderboard: (\d\. Player 15[1-6] \| ){5}6\. Sam Player 150 \(me\) \| 7\. Player 149\n", host.Screen());
         Assert.Equal(1, board.MyLeaderboardEntry.Rank);
+
+        // Generated entries draw their IDs afresh each time: many refreshes in one session never run out.
+        for (int i = 0; i < 20; i++)
+        {
+            board.RefreshLeaderboard(false, "1~^150~^0~^");
+        }
         Assert.DoesNotContain("Exception", string.Join("\n", Engine.Log));
     }
 }

@@ -152,6 +152,23 @@ public class OnlineTests
             Assert.Contains("You surrendered. You lose!", bob.Do("click SurrenderButton", "click SurrenderYes", "wait 3"));
             Assert.True(Net.Pump(ann, () => ann.Screen().Contains("ResultText \"You win!\""), 10), "Ann did not win");
             Assert.Equal(3, DataManager.instance.P_PlayerData.playerInfo.winAIGetScore);
+
+            // A second match: with equal targets and no move for either, it ends once, as a win.
+            ann.Play("click ResultOK", "click Claim", "wait 1");
+            bob.Do("click ResultOK", "wait 1");
+            ann.Play("click Score", "click Watch");
+            Assert.True(Net.Pump(ann, () => PhotonNetwork.room != null, 5), "Ann has no second room");
+            bob.Do("click Score", "click Watch");
+            Assert.True(Net.Pump(ann, () => 1.Equals(PhotonNetwork.room.customProperties["Turn"]), 10), "no second match");
+            ann.Screen();
+            // Only lone cells are free; a 1x1 of Ann's would fit one, so it is put away.
+            GridMap.Instance.firstThreeTile.Where(t => t.name == "01").ToList().ForEach(t => t.SetActive(false));
+            GridMap.Instance.DrawMapWhenBeginTurn(string.Concat(ClassicTests.Holed(10)).Replace('.', '0') + Tiles(GridMap.Instance.firstThreeTile) + "262728" + "55", 1);
+            Net.Pump(ann, () => false, 3);
+            screen = ann.Screen();
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "Game OVer!!"));
+            Assert.Contains("ResultText \"You win!\"", screen);
+            Assert.Equal((6, 0), (DataManager.instance.P_PlayerData.playerInfo.winAIGetScore, DataManager.instance.P_PlayerData.playerInfo.loseAIGetScore));
         }
         finally
         {

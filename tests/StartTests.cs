@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class StartTests
@@ -5,7 +6,8 @@ public class StartTests
     [Fact]
     public void FirstStartOpensTheTutorialAndItsStepsPlayToANormalGame()
     {
-        var host = TestGame.Start();
+        string prefs = TestGame.NewPrefs();
+        var host = TestGame.Start(prefs);
         string screen = host.Screen();
         Assert.Contains("Tutorial: Hint", screen);
         Assert.Contains("   7 891234*.", screen);
@@ -14,6 +16,12 @@ public class StartTests
         Assert.True(LocalPlayerProfile.Instance.DoneTutorial);
         Assert.DoesNotContain("Exception", screen);
         Assert.Matches(@"tray: 1: \d\d ", screen);
+
+        // That game is the 8x8 one and is saved as such: after a restart, 8x8 brings it back.
+        screen = host.Play("wait 2");
+        string restarted = TestGame.Start(prefs).Play("click Classic8x8");
+        Assert.Contains(Regex.Match(screen, "ClassicHUD: .*").Value, restarted);
+        Assert.Contains(Regex.Match(screen, "tray: .*").Value, restarted);
     }
 
     [Fact]

@@ -156,6 +156,20 @@ public class VsComputerTests
     }
 
     [Fact]
+    public void KillerMode_WhenNoPlaceScores_TheComputerStillPlaysAPieceThatFits()
+    {
+        var host = Vs("Killer", 1);
+        // Of its pieces only #./## fits, at (8,8) among full cells (nothing to gain there); your ## fits at (2,0).
+        GridMap.Instance.DrawMapWhenBeginTurn(string.Concat("33333333.3", "33333.3333", "..33333333", "333333333.", "333333.333",
+            "333.333333", "3333333.33", "33.3333333", "3333.333.3", ".3333333..").Replace('.', '0'), 5);
+        string screen = host.Play("wait 12");
+        Assert.Equal("..33333333", Row(screen, 2));
+        Assert.Matches(@"^3333\.333\d3$", Row(screen, 8));
+        Assert.Matches(@"^\.3333333\d\d$", Row(screen, 9));
+        Assert.Contains("turn: you", screen);
+    }
+
+    [Fact]
     public void KillerMode_LeavingTheComputerNoMoveWins_AndTheWinStreakMakesItPlayHarder()
     {
         string prefs = TestGame.NewPrefs("DoneTutorial", 1, "FirstPlay", 1, "CountWin", 2);

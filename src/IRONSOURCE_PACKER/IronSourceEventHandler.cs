@@ -70,13 +70,13 @@ namespace IRONSOURCE_PACKER
         {
             Debug.Log("ALEX - IRONSRC IronSourceEvents_onRewardedVideoAdShowFailedEvent");
             // Show failures are reported to listeners the same way as a skipped ad.
-            onAdsSkipped.Invoke();
+            onAdsSkipped?.Invoke();
         }
 
         void IronSourceEvents_onRewardedVideoAdRewardedEvent(IronSourcePlacement obj)
         {
             Debug.Log("ALEX - IRONSRC IronSourceEvents_onRewardedVideoAdRewardedEvent");
-            onRewardAds.Invoke(obj);
+            onRewardAds?.Invoke(obj);
 
         }
 
@@ -103,7 +103,7 @@ namespace IRONSOURCE_PACKER
         void RewardedVideoAdClosedEvent()
         {
             Debug.Log("ALEX - IRONSRC RewardedVideoAdClosedEvent");
-            onRewardAdsClosed.Invoke();
+            onRewardAdsClosed?.Invoke();
         }
 
 

@@ -101,6 +101,8 @@ namespace UnityEngine.Networking
 
         public bool isNetworkError { get; private set; }
 
+        public bool isHttpError { get; private set; }
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation();
@@ -109,6 +111,7 @@ namespace UnityEngine.Networking
                 bool networkError;
                 (downloadHandler.m_data, error, networkError) = t.Result;
                 isNetworkError = networkError;
+                isHttpError = error != null && !networkError;
                 op.m_done = true;
             });
             return op;
