@@ -403,7 +403,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         tile.gameObject.SetActive(false);
         tile.localScale = new Vector3(0.8f, 0.8f, 1);
 
-        if ((int)lastPlayMode == 0 || lastPlayMode == ePlayMode.OFFLINE_8x8)
+        if (lastPlayMode == ePlayMode.OFFLINE_10x10 || lastPlayMode == ePlayMode.OFFLINE_8x8)
         {
             score += length;
             scoreText.AddScore(length);
@@ -411,7 +411,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             {
                 hiScoreText.AddScore(score - highScore);
                 highScore = score;
-                if ((int)lastPlayMode == 0)
+                if (lastPlayMode == ePlayMode.OFFLINE_10x10)
                 {
                     PlayerPrefs.SetInt("HISCORE", score);
                 }
@@ -476,7 +476,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             {
                 if (!LocalPlayerProfile.Instance.FirstPlay)
                 {
-                    if ((int)Instance.lastPlayMode == 0)
+                    if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10)
                     {
                         DataManager.instance.SaveScore10x10(highScore);
                     }
@@ -492,7 +492,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
                 {
                     if (isRevive)
                     {
-                        if ((int)Instance.lastPlayMode == 0)
+                        if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10)
                         {
                             DataManager.instance.SaveScore10x10(highScore);
                         }
@@ -1094,7 +1094,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             }
             else
             {
-                if ((int)lastPlayMode == 0)
+                if (lastPlayMode == ePlayMode.OFFLINE_10x10)
                 {
                     m_stringToSave = SAVED_MAP_10;
                 }
@@ -1259,7 +1259,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             if (!checkWhenDrawMap)
             {
-                if ((int)Instance.lastPlayMode == 0 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
+                if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
                 {
                     SaveMap();
                 }
@@ -1476,7 +1476,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
     {
         ReviveView.SetActive(false);
 
-        if ((int)Instance.lastPlayMode == 0)
+        if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10)
         {
             DataManager.instance.SaveScore10x10(highScore);
         }
@@ -2608,7 +2608,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
     private void SaveMap()
     {
-        if ((int)Instance.lastPlayMode == 0 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
+        if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
         {
             m_savedMap.map = string.Empty;
             for (int i = 0; i < BoardSize; i++)

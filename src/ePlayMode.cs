@@ -1,6 +1,5 @@
 /*
- * The game modes. OFFLINE_10x10 must stay 0: GridMap tests the classic 10x10 mode as
- * (int)lastPlayMode == 0. NONE means no game is running.
+ * The game modes. NONE means no game is running.
  */
 public enum ePlayMode
 {
