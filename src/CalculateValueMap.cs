@@ -834,8 +834,8 @@ public class CalculateValueMap : MonoBehaviour
 
             for (int j = 1; j <= checkRow; j++)
             {
-                var valLeft = (int)(j * (int)Vector2.left.x + (int)posTileAround.x);
-                var valRight = (int)(j * (int)Vector2.right.x + (int)posTileAround.x);
+                var valLeft = j * (int)Vector2.left.x + (int)posTileAround.x;
+                var valRight = j * (int)Vector2.right.x + (int)posTileAround.x;
 
                 if (valLeft >= 0 && valLeft <= 9)
                 {
@@ -865,8 +865,8 @@ public class CalculateValueMap : MonoBehaviour
             int bot = 0;
             for (int j = 1; j <= checkCol; j++)
             {
-                var valTop = (int)(j * (int)Vector2.up.y + (int)posTileAround.y);
-                var valBot = (int)(j * (int)Vector2.down.y + (int)posTileAround.y);
+                var valTop = j * (int)Vector2.up.y + (int)posTileAround.y;
+                var valBot = j * (int)Vector2.down.y + (int)posTileAround.y;
                 if (valTop >= 0 && valTop <= 9)
                 {
                     if (!valueMap[(int)posTileAround.x, valTop].activeSelf)

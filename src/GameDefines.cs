@@ -27,7 +27,7 @@ public class GameDefines {
     }
 
     private static void CalculateCanvas() {
-        if((float)Screen.width/(float)Screen.height < 0.5622189f)
+        if((float)Screen.width/Screen.height < 0.5622189f)
         {
             canvasWidth = DESIGN_WIDTH;
             canvasHeight = DESIGN_WIDTH * Screen.height / Screen.width;

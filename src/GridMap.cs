@@ -1826,7 +1826,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
             enemyTileList[i / 2].transform.position = pos;
 
-            if (value.ToString() != "00")
+            if (value != "00")
             {
                 enemyTileList[i / 2].SetActive(true);
                 enemyTileList[i / 2].transform.GetComponent<Canvas>().enabled = false;
@@ -1916,12 +1916,12 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
             if (victoryBar != null)
             {
-                NetworkPhoton.Instance.aiVictoryBar.GetComponent<Slider>().value = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScoreAI) / (float)NetworkPhoton.Instance.totalScore;
-                NetworkPhoton.Instance.playerVictoryBar.GetComponent<Slider>().value = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScorePlayer) / (float)NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.aiVictoryBar.GetComponent<Slider>().value = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScoreAI) / NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.playerVictoryBar.GetComponent<Slider>().value = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScorePlayer) / NetworkPhoton.Instance.totalScore;
 
 
-                NetworkPhoton.Instance.processPlayer.fillAmount = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScorePlayer) / (float)NetworkPhoton.Instance.totalScore;
-                NetworkPhoton.Instance.processAI.fillAmount = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScoreAI) / (float)NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.processPlayer.fillAmount = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScorePlayer) / NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.processAI.fillAmount = (float)(NetworkPhoton.Instance.totalScore - CalculateValueMap.Instance.countGetScoreAI) / NetworkPhoton.Instance.totalScore;
             }
         }
         if (lastPlayMode == ePlayMode.AI_KILL)
@@ -2119,16 +2119,16 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
             if (victoryBar != null)
             {
-                NetworkPhoton.Instance.aiVictoryBar.GetComponent<Slider>().value = (float)scoreAI / (float)NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.aiVictoryBar.GetComponent<Slider>().value = (float)scoreAI / NetworkPhoton.Instance.totalScore;
                 if (NetworkPhoton.Instance.processAI != null)
                 {
-                    NetworkPhoton.Instance.processAI.fillAmount = (float)scoreAI / (float)NetworkPhoton.Instance.totalScore;
+                    NetworkPhoton.Instance.processAI.fillAmount = (float)scoreAI / NetworkPhoton.Instance.totalScore;
                 }
 
-                NetworkPhoton.Instance.playerVictoryBar.GetComponent<Slider>().value = (float)scorePlayer / (float)NetworkPhoton.Instance.totalScore;
+                NetworkPhoton.Instance.playerVictoryBar.GetComponent<Slider>().value = (float)scorePlayer / NetworkPhoton.Instance.totalScore;
                 if (NetworkPhoton.Instance.processPlayer != null)
                 {
-                    NetworkPhoton.Instance.processPlayer.fillAmount = (float)scorePlayer / (float)NetworkPhoton.Instance.totalScore;
+                    NetworkPhoton.Instance.processPlayer.fillAmount = (float)scorePlayer / NetworkPhoton.Instance.totalScore;
                 }
             }
         }

@@ -17,7 +17,7 @@ public class TilePoolManager : MonoBehaviour
 
         for (int i = 0; i < maxObject; i++)
         {
-            Transform objectPool = Instantiate(prefabPool, Vector3.zero, Quaternion.identity) as Transform;
+            Transform objectPool = Instantiate(prefabPool, Vector3.zero, Quaternion.identity);
             lsPool.Add(objectPool.gameObject);
             objectPool.SetParent(transform);
             objectPool.gameObject.SetActive(false);
