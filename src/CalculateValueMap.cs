@@ -283,8 +283,6 @@ public class CalculateValueMap : MonoBehaviour
 
                         Vector2 posLeftAround = Vector2.zero;
 
-                        var prevTile = firstThreeTileAICalculte[i].transform.GetChild(j - 1);
-
                         int gridX = (int)System.Math.Round((targetTile.localPosition.x - prefab.localPosition.x) / GridMap.valueCubeSize);
                         int gridY = (int)System.Math.Round((prefab.localPosition.y - targetTile.localPosition.y) / GridMap.valueCubeSize);
 
@@ -317,8 +315,6 @@ public class CalculateValueMap : MonoBehaviour
         {
             var targetTile = tile.transform.GetChild(j);
 
-            Vector2 posLeftAround = Vector2.zero;
-
             int gridX = (int)System.Math.Round((targetTile.localPosition.x - prefab.localPosition.x) / GridMap.valueCubeSize);
             int gridY = (int)System.Math.Round((prefab.localPosition.y - targetTile.localPosition.y) / GridMap.valueCubeSize);
 
@@ -348,8 +344,6 @@ public class CalculateValueMap : MonoBehaviour
 
             Vector2 posLeftAround = Vector2.zero;
 
-            var prevTile = tile.transform.GetChild(j - 1);
-
             int gridX = (int)System.Math.Round((targetTile.localPosition.x - prefab.localPosition.x) / GridMap.valueCubeSize);
             int gridY = (int)System.Math.Round((prefab.localPosition.y - targetTile.localPosition.y) / GridMap.valueCubeSize);
 
@@ -371,7 +365,6 @@ public class CalculateValueMap : MonoBehaviour
     {
         int count = tile.childCount;
         var prefab = tile.transform.GetChild(0);
-        Vector2 holder = cellPos;
         for (int j = 1; j < count; j++)
         {
             var targetTile = tile.transform.GetChild(j);
@@ -381,8 +374,8 @@ public class CalculateValueMap : MonoBehaviour
             int gridX = (int)System.Math.Round((targetTile.localPosition.x - prefab.localPosition.x) / GridMap.valueCubeSize);
             int gridY = (int)System.Math.Round((prefab.localPosition.y - targetTile.localPosition.y) / GridMap.valueCubeSize);
 
-            posLeftAround.x = holder.x + gridY;
-            posLeftAround.y = holder.y + gridX;
+            posLeftAround.x = cellPos.x + gridY;
+            posLeftAround.y = cellPos.y + gridX;
 
             if (posLeftAround.x < 0 || posLeftAround.x > 9 || posLeftAround.y < 0 || posLeftAround.y > 9)
                 return false;

@@ -561,7 +561,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
     public bool CanPlaceTileOnMap(Transform tile)
     {
         int length = tile.childCount;
-        Transform prevBlock = tile.transform.GetChild(0);
 
         Vector2 prevGridCellPos = Vector2.zero;
 
@@ -776,8 +775,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         mediumTileIndex.Clear();
         largeTileIndex.Clear();
 
-        PickTile.TILE_TYPE type = PickTile.TILE_TYPE.COUNT;
-
         if (checkAIGenerate)
         {
             if (enemyTileList.Count > 0)
@@ -884,8 +881,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         }
         else if (emptySpaceBlockCount > 8)
         {
-            int indexTile = 0;
-            indexTile = UnityEngine.Random.Range(2, 24);
+            int indexTile = UnityEngine.Random.Range(2, 24);
             if (lastPlayMode == ePlayMode.AI_KILL)
                 indexTile = UnityEngine.Random.Range(2, 8);
             tileObj = PoolManager.Instance.lstPool[indexTile].SpawnPoolObject();
@@ -1422,8 +1418,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             {
                 Transform block = tile.transform.GetChild(i);
 
-                Vector2 gridCellPos = Vector2.zero;
-
                 int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
                 int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
@@ -1451,13 +1445,9 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
         for (int i = 0; i < 3; i++)
         {
-            Vector3 pos = Vector3.zero;
-            pos = new Vector3(anchorTileBotPosition.position.x + (i - 0.5f) * TILE_OFFSET_DISTANCE_OFFLINE, anchorTileBotPosition.position.y, 1f);
+            Vector3 pos = new Vector3(anchorTileBotPosition.position.x + (i - 0.5f) * TILE_OFFSET_DISTANCE_OFFLINE, anchorTileBotPosition.position.y, 1f);
 
-            GameObject go;
-            {
-                go = GetNewRandomTile(emptySpaceBlockCount, true);
-            }
+            GameObject go = GetNewRandomTile(emptySpaceBlockCount, true);
             go.gameObject.transform.localScale = new Vector3(0.6f, 0.6f, 0.6f);
             go.GetComponent<PickTile>().canPickTiles = true;
             go.transform.GetComponent<Draggable>().canDragable = true;
@@ -1878,8 +1868,8 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         if (lastPlayMode != ePlayMode.NONE)
         {
             // set state gameover when player can't play
-            bool gameOverPlayer = CheckGameOverPlayer();
-            bool gameOverAI = CheckGameOverAI();
+            CheckGameOverPlayer();
+            CheckGameOverAI();
         }
     }
 
@@ -2406,8 +2396,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             Transform block = tile.transform.GetChild(i);
 
-            Vector2 gridCellPos = Vector2.zero;
-
             int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
             int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
@@ -2429,8 +2417,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             Transform block = tile.transform.GetChild(i);
 
-            Vector2 gridCellPos = Vector2.zero;
-
             int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
             int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
@@ -2449,8 +2435,6 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         for (int i = 0; i < length; i++)
         {
             Transform block = tile.transform.GetChild(i);
-
-            Vector2 gridCellPos = Vector2.zero;
 
             int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
             int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);

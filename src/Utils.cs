@@ -6,8 +6,7 @@ public class Utils : MonoBehaviour
 	public static T GetRandomEnum<T>()
 	{
 		System.Array A = System.Enum.GetValues(typeof(T));
-		T V = (T)A.GetValue(UnityEngine.Random.Range(0,A.Length));
-		return V;
+		return (T)A.GetValue(UnityEngine.Random.Range(0,A.Length));
 	}
 
     //use for sprite sheet
