@@ -24,9 +24,9 @@ public class BackKeyManager : MonoBehaviour
             }
             if (_instance == null)
             {
-                GameObject gambj = new GameObject("BackKeyManager");
-                _instance = gambj.AddComponent<BackKeyManager>();
-                DontDestroyOnLoad(gambj);
+                GameObject go = new GameObject("BackKeyManager");
+                _instance = go.AddComponent<BackKeyManager>();
+                DontDestroyOnLoad(go);
             }
             return _instance;
         }

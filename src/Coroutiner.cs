@@ -13,9 +13,9 @@ public class Coroutiner : MonoBehaviour
     {
         if (_instance == null)
         {
-            GameObject gambj = new GameObject("Coroutiner");
-            _instance = gambj.AddComponent<Coroutiner>();
-            DontDestroyOnLoad(gambj);
+            GameObject go = new GameObject("Coroutiner");
+            _instance = go.AddComponent<Coroutiner>();
+            DontDestroyOnLoad(go);
         }
         return ((MonoBehaviour)_instance).StartCoroutine(routine);
     }

@@ -31,10 +31,10 @@ public class GameoverView : MonoBehaviour {
     // Use this for initialization
     void Start () {
 
-        RectTransform sct = m_resultHolder.GetComponent<RectTransform>();
-        var dt = sct.sizeDelta;
-        dt.y = Screen.height * dt.x / Screen.width;
-        sct.sizeDelta = dt;
+        RectTransform holderRect = m_resultHolder.GetComponent<RectTransform>();
+        var size = holderRect.sizeDelta;
+        size.y = Screen.height * size.x / Screen.width;
+        holderRect.sizeDelta = size;
 
         UpdateBackground();
     }

@@ -378,18 +378,18 @@ public class LeaderboardManager : MonoBehaviour
                             fbProfile.ID = entryID;
                             fbProfile.Name = entryName;
 
-                            LeaderboardEntry thisEnrty = OtherLeaderboardEntry[entryIdx];
+                            LeaderboardEntry thisEntry = OtherLeaderboardEntry[entryIdx];
 
-                            thisEnrty.Init(fbProfile, entryScore, 0, false);
+                            thisEntry.Init(fbProfile, entryScore, 0, false);
 
                             FBHelper.GetFBProfiePicWithID(fbProfile.ID, (Texture thisTexture) =>
                             {
                                 fbProfile.ProfileTexture = thisTexture;
-                                thisEnrty.UpdateMyImage();
+                                thisEntry.UpdateMyImage();
                             });
 
                             entryIdx++;
-                            LeaderboardData.Add(thisEnrty);
+                            LeaderboardData.Add(thisEntry);
 
                         }
                         else
@@ -486,8 +486,8 @@ public class LeaderboardManager : MonoBehaviour
 
     string Base64URL(string url)
     {
-        byte[] bytes_index = System.Text.Encoding.UTF8.GetBytes(url);
-        string definiteUrl = "!&;" + Convert.ToBase64String(bytes_index);
+        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(url);
+        string definiteUrl = "!&;" + Convert.ToBase64String(bytes);
         return definiteUrl;
     }
 

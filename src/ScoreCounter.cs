@@ -10,7 +10,7 @@ public class ScoreCounter : MonoBehaviour
 {
     [SerializeField] private float delayCountingTime = 0f;
     [SerializeField] private int currentValue = 0;
-    private float esplapedTime = 0;
+    private float elapsedTime = 0;
     private bool startCounting = false;
     private int targetValue = 0;
     private TextMeshProUGUI scoreText;
@@ -27,10 +27,10 @@ public class ScoreCounter : MonoBehaviour
 	void Update () {
 		if(startCounting)
         {
-            esplapedTime = esplapedTime + Time.deltaTime;
-            if(esplapedTime > delayCountingTime)
+            elapsedTime = elapsedTime + Time.deltaTime;
+            if(elapsedTime > delayCountingTime)
             {
-                esplapedTime = 0f;
+                elapsedTime = 0f;
                 currentValue += step;
                 // The final tick clamps to the target, so the count never overshoots it.
                 if(currentValue >= targetValue)

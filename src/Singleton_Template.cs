@@ -14,9 +14,9 @@ public class Singleton_Template<T> : MonoBehaviour where T : MonoBehaviour
         {
             if (_instance == null)
             {
-                GameObject gambj = new GameObject(typeof(T).Name);
-                _instance = gambj.AddComponent<T>();
-                DontDestroyOnLoad(gambj);
+                GameObject go = new GameObject(typeof(T).Name);
+                _instance = go.AddComponent<T>();
+                DontDestroyOnLoad(go);
             }
             return _instance;
         }

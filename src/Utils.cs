@@ -5,8 +5,8 @@ public class Utils : MonoBehaviour
 {
 	public static T GetRandomEnum<T>()
 	{
-		System.Array A = System.Enum.GetValues(typeof(T));
-		return (T)A.GetValue(UnityEngine.Random.Range(0,A.Length));
+		System.Array values = System.Enum.GetValues(typeof(T));
+		return (T)values.GetValue(UnityEngine.Random.Range(0,values.Length));
 	}
 
     //use for sprite sheet
