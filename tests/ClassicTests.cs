@@ -1,4 +1,4 @@
-// Jobs 3 and 4 (classic 10x10 and 8x8) and the rules they rest on: clears and bonus, new tray, hint, save/restore.
+// Classic 10x10 and 8x8 and the rules they rest on: clears and bonus, new tray, hint, save/restore.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 25: the first commit's effects and pools that no screen uses (FadingImage, TilePoolManager, the
+// The effects and pools that no screen uses (FadingImage, TilePoolManager, the
 // Utils movers and faders, FadeAlpha), and ScoreCounter, which the classic HUD counts with.
 using System.Collections;
 using TMPro;

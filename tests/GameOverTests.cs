@@ -1,4 +1,4 @@
-// Job 5 (classic game over) and what it rests on: no-move detection, revive by video, the paced
+// The classic game over and what it rests on: no-move detection, revive by video, the paced
 // interstitial, the medal popup, the eye button and replaying the mode that ended.
 using UnityEngine;
 using Xunit;

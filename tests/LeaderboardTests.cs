@@ -1,4 +1,4 @@
-// Job 17: the leaderboard, against the leaderboard stand-in started in-process (http_proxy points the
+// The leaderboard, against the leaderboard stand-in started in-process (http_proxy points the
 // game's requests at it), and the reply's parse rules with crafted replies.
 using System;
 using System.IO;

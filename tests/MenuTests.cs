@@ -1,4 +1,4 @@
-// The menu and its panels: pause (6), theme shop (12), avatar (13), sign-in (14), medals (15), rating (16), back key (18).
+// The menu and its panels: pause, theme shop, avatar, sign-in, medals, rating, back key.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 9: an online match through the relay stand-in, started in-process on a free port. One player is
+// An online match through the relay stand-in, started in-process on a free port. One player is
 // this process's game (real-time frames: the network needs the clock), the other the host program
 // in its own process, fed commands on standard input.
 using System;

@@ -1,4 +1,4 @@
-// The services: ads (20), chat (19), reminder (23) and tracking (24).
+// The services: ads, chat, reminder and tracking.
 using UnityEngine;
 using Xunit;
 

@@ -1,6 +1,6 @@
-// Jobs 7, 8, 10, 11, 21, 22 (the vs-computer modes and what rests on them). Boards are set the way the
-// computer's own turn sets them: GridMap.DrawMapWhenBeginTurn(map, turn); turns past 5 keep the
-// computer's choice deterministic. Seed 1: you move first; you hold 27 ##/##/##, 16, 09 (Score) or
+// The vs-computer modes and what rests on them (surrender, disconnection, emoticons, connection
+// debug). Boards are set the way the computer's own turn sets them: GridMap.DrawMapWhenBeginTurn(map,
+// turn); turns past 5 keep the computer's choice deterministic. Seed 1: you move first; you hold 27 ##/##/##, 16, 09 (Score) or
 // 27, 04 ###, 02 ## (Killer); the computer holds 26 ###/###, 17, 08 (Score) or 05 #/#/#, 28, 07 #./## (Killer).
 using System;
 using System.Linq;
