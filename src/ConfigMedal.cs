@@ -101,25 +101,25 @@ public class ConfigMedal : BYDataTable<ConfigMedalData>
         List<int> list = new List<int>();
         foreach (ConfigMedalData item in records)
         {
-            int num = 0;
+            int threshold = 0;
             // For any other mode the record still adds a 0, so the list length always equals the
             // record count.
             switch (playMode)
             {
                 case ePlayMode.OFFLINE_10x10:
-                    num = item.score10x10;
+                    threshold = item.score10x10;
                     break;
                 case ePlayMode.OFFLINE_8x8:
-                    num = item.score8x8;
+                    threshold = item.score8x8;
                     break;
                 case ePlayMode.AI_SCORE:
-                    num = item.winGetScore;
+                    threshold = item.winGetScore;
                     break;
                 case ePlayMode.AI_KILL:
-                    num = item.winKiller;
+                    threshold = item.winKiller;
                     break;
             }
-            list.Add(num);
+            list.Add(threshold);
         }
         return list;
     }

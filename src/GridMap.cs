@@ -525,18 +525,18 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
         if (numTileHightLight == 1 && IsOffline)
         {
-            Vector3 grid2Pos = Vector3.zero;
+            Vector3 supportPos = Vector3.zero;
             {
                 for (int k = 0; k < firstThreeTile.Count; k++)
                 {
                     if (firstThreeTile[k].activeSelf)
                     {
-                        Transform tile2 = firstThreeTile[k].transform;
-                        grid2Pos = SupportPlaceTileOffline(tile2);
-                        if (grid2Pos != Vector3.zero)
+                        Transform trayTile = firstThreeTile[k].transform;
+                        supportPos = SupportPlaceTileOffline(trayTile);
+                        if (supportPos != Vector3.zero)
                         {
                             isShowSupportMap = true;
-                            StartCoroutine(ShowSupportMoveAnim(tile2, new Vector2(grid2Pos.x, grid2Pos.y)));
+                            StartCoroutine(ShowSupportMoveAnim(trayTile, new Vector2(supportPos.x, supportPos.y)));
                         }
                     }
                 }
@@ -1418,11 +1418,11 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
             {
                 Transform block = tile.transform.GetChild(i);
 
-                int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
-                int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
+                int gridX = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
+                int gridY = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
                 cubeOpponentMoveAnim[i].SetActive(true);
-                cubeOpponentMoveAnim[i].transform.position = valueMap[(int)move.x + y2, (int)move.y + x2].transform.position;
+                cubeOpponentMoveAnim[i].transform.position = valueMap[(int)move.x + gridY, (int)move.y + gridX].transform.position;
                 cubeOpponentMoveAnim[i].transform.localScale = new Vector3(SCALE_FACTOR, SCALE_FACTOR, 1);
             }
 
@@ -2396,13 +2396,13 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             Transform block = tile.transform.GetChild(i);
 
-            int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
-            int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
+            int gridX = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
+            int gridY = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
             cubeOpponentMoveAnim[i].SetActive(true);
-            if (IsInsideBoard((int)move.x + y2, (int)move.y + x2) && blockOnMap[(int)move.x + y2, (int)move.y + x2] != null)
+            if (IsInsideBoard((int)move.x + gridY, (int)move.y + gridX) && blockOnMap[(int)move.x + gridY, (int)move.y + gridX] != null)
             {
-                cubeOpponentMoveAnim[i].transform.position = blockOnMap[(int)move.x + y2, (int)move.y + x2].transform.position;
+                cubeOpponentMoveAnim[i].transform.position = blockOnMap[(int)move.x + gridY, (int)move.y + gridX].transform.position;
             }
             cubeOpponentMoveAnim[i].transform.localScale = new Vector3(SCALE_FACTOR, SCALE_FACTOR, 1);
         }
@@ -2417,12 +2417,12 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             Transform block = tile.transform.GetChild(i);
 
-            int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
-            int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
+            int gridX = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
+            int gridY = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
-            if (IsInsideBoard((int)move.x + y2, (int)move.y + x2) && blockOnMap[(int)move.x + y2, (int)move.y + x2] != null)
+            if (IsInsideBoard((int)move.x + gridY, (int)move.y + gridX) && blockOnMap[(int)move.x + gridY, (int)move.y + gridX] != null)
             {
-                blockOnMap[(int)move.x + y2, (int)move.y + x2].SetActive(false);
+                blockOnMap[(int)move.x + gridY, (int)move.y + gridX].SetActive(false);
             }
         }
     }
@@ -2436,12 +2436,12 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             Transform block = tile.transform.GetChild(i);
 
-            int x2 = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
-            int y2 = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
+            int gridX = (int)Math.Round((block.localPosition.x - firstBlock.localPosition.x) / valueCubeSize);
+            int gridY = (int)Math.Round((firstBlock.localPosition.y - block.localPosition.y) / valueCubeSize);
 
-            if (IsInsideBoard((int)move.x + y2, (int)move.y + x2) && blockOnMap[(int)move.x + y2, (int)move.y + x2] != null)
+            if (IsInsideBoard((int)move.x + gridY, (int)move.y + gridX) && blockOnMap[(int)move.x + gridY, (int)move.y + gridX] != null)
             {
-                blockOnMap[(int)move.x + y2, (int)move.y + x2].SetActive(true);
+                blockOnMap[(int)move.x + gridY, (int)move.y + gridX].SetActive(true);
             }
         }
     }

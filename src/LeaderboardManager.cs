@@ -220,11 +220,11 @@ public class LeaderboardManager : MonoBehaviour
 
     IEnumerator getRequest(string uri, string userID)
     {
-        string parame = "request=getrangerank" +
+        string query = "request=getrangerank" +
             "&package_game_name=" + LEADERBOARD_PACKAGE_NAME +
             "&user_id=" + userID +
             "&type=" + LEADERBOARD_ALL_TYPE;
-        uri += Base64URL(parame);
+        uri += Base64URL(query);
         using (UnityEngine.Networking.UnityWebRequest uwr = UnityEngine.Networking.UnityWebRequest.Get(uri))
         {
             yield return uwr.SendWebRequest();
@@ -310,10 +310,10 @@ public class LeaderboardManager : MonoBehaviour
     public void SortLeaderboardData()
     {
         LeaderboardData = LeaderboardData.OrderByDescending(o => o.Score).ThenByDescending(o => o.IsUser).ToList();
-        int ii = 0;
+        int siblingIndex = 0;
         foreach (LeaderboardEntry le in LeaderboardData)
         {
-            le.transform.SetSiblingIndex(ii++);
+            le.transform.SetSiblingIndex(siblingIndex++);
         }
     }
 
@@ -462,10 +462,10 @@ public class LeaderboardManager : MonoBehaviour
             "user_name=" + userName,
             "score_overwrite=1"
         };
-        string parames = string.Join("&", param);
+        string query = string.Join("&", param);
 
-        Debug.Log("KAI - SUBMIT SCORE " + parames);
-        url += Base64URL(parames);
+        Debug.Log("KAI - SUBMIT SCORE " + query);
+        url += Base64URL(query);
         using (UnityEngine.Networking.UnityWebRequest uwr = UnityEngine.Networking.UnityWebRequest.Get(url))
         {
             yield return uwr.SendWebRequest();
