@@ -403,7 +403,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         tile.gameObject.SetActive(false);
         tile.localScale = new Vector3(0.8f, 0.8f, 1);
 
-        if (lastPlayMode == ePlayMode.OFFLINE_10x10 || lastPlayMode == ePlayMode.OFFLINE_8x8)
+        if (IsOffline)
         {
             score += length;
             scoreText.AddScore(length);
@@ -1255,7 +1255,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
         {
             if (!checkWhenDrawMap)
             {
-                if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
+                if (IsOffline)
                 {
                     SaveMap();
                 }
@@ -2592,7 +2592,7 @@ public class GridMap : Photon.PunBehaviour, IPunTurnManagerCallbacks
 
     private void SaveMap()
     {
-        if (Instance.lastPlayMode == ePlayMode.OFFLINE_10x10 || Instance.lastPlayMode == ePlayMode.OFFLINE_8x8)
+        if (IsOffline)
         {
             m_savedMap.map = string.Empty;
             for (int i = 0; i < BoardSize; i++)
